@@ -1,0 +1,84 @@
+using System;
+using System.Runtime.InteropServices;
+using System.IO;
+
+namespace Sylarel.Interop
+{
+	public static class Main
+	{
+		/// <summary>
+		/// Signature must match what the host calls after load; strings arrive as ANSI pointers.
+		/// </summary>
+		private delegate bool ModuleInitializeHandler(IntPtr userName, IntPtr version, IntPtr language, IntPtr modulInfo, IntPtr dllPath, IntPtr p3);
+
+		private delegate bool ModuleCloseHandler(IntPtr p1, IntPtr p2, IntPtr p3);
+
+		private static IntPtr SylarelPtr;
+
+		private static SylarelModule Module;
+
+		public static string ModuleName;
+
+		/// <summary>
+		/// Export the host calls first. Fills init with the callback and leaves close empty;
+		/// returns false on any failure, after logging it.
+		/// </summary>
+		public static bool EXTPROCS34(ref IntPtr init, ref IntPtr close, IntPtr sylarelPtr)
+		{
+			try
+			{
+				SylarelPtr = sylarelPtr;
+				var p = typeof(Main).Assembly.Location;
+				ModuleName = System.IO.Path.GetFileNameWithoutExtension(p);
+				Log.WriteEntry(ModuleName + " yükleniyor...", System.Diagnostics.EventLogEntryType.Information);
+
+				// The companion for Foo.dll is Foo.NETMODUL.DLL beside it.
+				Module = SylarelModule.Load(Path.ChangeExtension(p, ".NETMODUL.DLL"));
+
+				Log.WriteEntry(ModuleName + " yüklendi.", System.Diagnostics.EventLogEntryType.Information);
+
+				if (Module.IsAvailable)
+				{
+					// Module is static, so the delegate must also stay referenced for as long as
+					// the host may call it; otherwise it can be collected.
+					init = Marshal.GetFunctionPointerForDelegate(new ModuleInitializeHandler(OnInit));
+					close = IntPtr.Zero;
+					Log.WriteEntry(ModuleName + " yüklenme başarılı.", System.Diagnostics.EventLogEntryType.Information);
+					return true;
+				}
+				else
+				{
+					Log.NotifyError("Geçersiz modül '" + p + "'");
+				}
+			}
+			catch(Exception e)
+			{
+				Log.Write(e);
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Values are set before Initialize so the module reads them from its init args during its
+		/// own start-up.
+		/// </summary>
+		private static bool OnInit(IntPtr userName, IntPtr version, IntPtr language, IntPtr modulInfo, IntPtr dllPath, IntPtr p3)
+		{
+			try
+			{
+				Module.SetUserName(Marshal.PtrToStringAnsi(userName));
+				Module.SetVersion(Marshal.PtrToStringAnsi(version));
+				Module.SetLanguage(Marshal.PtrToStringAnsi(language));
+				Module.SetDllPath(Marshal.PtrToStringAnsi(dllPath));
+				Module.SetAppHandle(p3);
+				// SylarelPtr is the host's COM object, wrapped here as a runtime-callable object.
+				return Module.Initialize(Marshal.GetObjectForIUnknown(SylarelPtr), modulInfo);
+			}
+			catch(Exception e)
+			{
+				Log.Write(e);
+			}
+			return false;
+		}
+	}
+}
