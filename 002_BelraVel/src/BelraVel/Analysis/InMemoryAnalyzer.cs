@@ -88,8 +88,11 @@ namespace BelraVel.Analysis
             {
                 index++;
             }
-            // Returns the cost of the first record for srcId only; dscId plays no part in the
-            // choice.
+            // Walks the records of srcId on to the one that leads to dscId.
+            while (arrayOfCosts[index].Dst != dscId)
+            {
+                index++;
+            }
             return arrayOfCosts[index].Cost;
         }
 

@@ -39,7 +39,7 @@ namespace BelraVel.Com
             int bmpWidth = (int)(limitX / networkStep);
             int bmpHeigth = (int)(limitY / networkStep);
 
-            bmp = new Bitmap(bmpWidth, bmpHeigth, PixelFormat.Format16bppRgb555);
+            bmp = new Bitmap(bmpWidth, bmpHeigth, PixelFormat.Format32bppRgb);
             using (Graphics graphics = Graphics.FromImage(bmp))
             {
                 var points = GetPoints(border, LL, networkStep);
@@ -170,9 +170,9 @@ namespace BelraVel.Com
             {
                 if (x >= 0 && x < bmpData.Width)
                 {
-                    // Format16bppRgb555 uses 2 bytes per pixel. The low byte is 0 for black and
+                    // Format32bppRgb uses 4 bytes per pixel. The low (blue) byte is 0 for black and
                     // non-zero for white, and no other colours are drawn.
-                    int pos = y * bmpData.Stride + x * 2;
+                    int pos = y * bmpData.Stride + x * 4;
                     var val = Marshal.ReadByte(bmpData.Scan0, pos);
                     return val>0;
                 }

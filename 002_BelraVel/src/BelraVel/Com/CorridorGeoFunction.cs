@@ -72,7 +72,7 @@ namespace BelraVel.Com
                 ICostComponent cost = costComponents.GetComponent(i);
                 switch (cost.Type)
                 {
-                    case CostComponentType.Discreet:
+                    case CostComponentType.Discrete:
                         this.discreeteCostComponents.Add(cost);
                         break;
                     case CostComponentType.Linear:

@@ -42,8 +42,7 @@ namespace BelraVel.Com
                 // Fresh back reference so the copy is added as a new object.
                 obj.BackRef = SylarelApplication.Current.Sylarel.NewBackRef(-1);
 
-                // The returned simplified poly is not used here; obj.P is added as read.
-                this.SimplifySingle(obj.P, obj.O);
+                obj.P = this.SimplifySingle(obj.P, obj.O);
 
                 result.Add(obj.O, obj.BackRef, obj.P, IntPtr.Zero);
             }

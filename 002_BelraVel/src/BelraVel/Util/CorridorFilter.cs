@@ -274,13 +274,13 @@ namespace BelraVel.Util
                 double additionalCost = 100 - totalWeight;
                 double totNoLayerCost =totalWeight-totalLayerWeight;
                 // When every weight comes from SylarelLayer components, the whole shortfall goes to
-                // the first Terrain component. If none exists, nothing changes.
+                // the first Elevation component. If none exists, nothing changes.
                 if (totNoLayerCost == 0)
                 {
                     for (int i = 0; i < ComponentCount ; i++)
                     {
                         var component = GetComponent(i);
-                        if (component.SourceType == CostComponentSourceType.Terrain)
+                        if (component.SourceType == CostComponentSourceType.Elevation)
                         {
                             component.ChangeWeight(component .Weight + additionalCost );
                             break;

@@ -1,10 +1,8 @@
-using CorridorLogger;
 using Sylarel.GeoFunction;
 using Sylarel.Interop;
 using Sylarel.Interop.Extensions.BDialog;
 using Sylarel.Interop.NcApi;
 using Sylarel.Interop.NMath;
-using Sylarel.Workflow.Extensions;
 using BelraVel.Com;
 using BelraVel.Util;
 using BelraVel.Util.Cache;
@@ -13,7 +11,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using NETUtils.enums;
 using Sylarel.Topology;
 
 namespace BelraVel.Workflow
