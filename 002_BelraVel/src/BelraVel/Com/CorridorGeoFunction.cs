@@ -178,8 +178,9 @@ namespace BelraVel.Com
                                 i += dummyPoly.Num - 1;
                                 lastCoord = poly[i].C;
                                 // Restarts slope sampling from the piece's end so the next segment
-                                // is measured from there.
+                                // is measured from there, and the piece's end stands for this vertex.
                                 lastZ = CorridorUtil.Instance.calcZOf(lastCoord, _zetGeoFunction, this.constHeightItems, out special);
+                                startCoor = new Coor3D(lastCoord.X, lastCoord.Y, poly[i].Z);
                             }
                         }
                     }
