@@ -1,16 +1,12 @@
 using System;
+using Sylarel.Interop;
 using Sylarel.Interop.Modules;
-using Sylarel.Interop.Misc;
 using Sylarel.Interop.NcApi;
-using Sylarel.Interop.Common;
-using Sylarel.Interop.NcApiX;
-using ncCmd = Sylarel.Interop.NcApi.NcCmd;
-using NCKoridor.Commands;
 using NCKoridor.Util;
 using NCKoridor.Workflow;
+using Sylarel.Workflow;
 using System.Windows.Forms;
 using System.Reflection;
-using Sylarel.Interop.Extensions.NcApi;
 
 namespace Sylarel.Modules
 {

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using Sylarel.Interop.Extensions.BDialog;
+using Sylarel.Interop.Modules;
 using Sylarel.Interop.NMath;
 
 namespace Sylarel.Interop.NcApi
@@ -79,6 +80,7 @@ namespace Sylarel.Interop.NcApi
         void PutPLineExt(ref SylarelObject obj, PPLineType poly);
         string GetStringParam(NMSTRING param);
         T GetInterfaceByName<T>() where T : class;
+        void RegisterModule(ISylarelModuleEvents module);
     }
 
     internal class BackRef : ISylarel6BackRef
@@ -163,6 +165,9 @@ namespace Sylarel.Interop.NcApi
         private readonly SylarelUtils utils = new SylarelUtils();
         private int lastBackRef;
 
+        /// <summary>The modules registered for the host's events.</summary>
+        public List<ISylarelModuleEvents> Modules { get; } = new List<ISylarelModuleEvents>();
+
         /// <summary>The open project's NCZ file.</summary>
         public string ProjectFile { get; set; } = string.Empty;
 
@@ -213,6 +218,20 @@ namespace Sylarel.Interop.NcApi
         public T GetInterfaceByName<T>() where T : class
         {
             return utils as T;
+        }
+
+        public void RegisterModule(ISylarelModuleEvents module)
+        {
+            Modules.Add(module);
+        }
+
+        /// <summary>Raises a host event after it happened, to every registered module.</summary>
+        public bool RaiseAfterEvent(SylarelEventType e)
+        {
+            bool handled = true;
+            foreach (var module in Modules)
+                handled &= module.AfterEvent(new SylarelEventArgs(e));
+            return handled;
         }
 
         public string FormatCoorNP(ref Projection projection, ref Coor coor)

@@ -222,20 +222,20 @@ namespace NCKoridor.Forms
 
                     // Weights are floored so the total cannot exceed 100, e.g. 33.4 + 33.3 + 33.3
                     // becomes 33 + 33 + 33 = 99.
-                    weight = Math.Floor(weight); //floor of all weights to eliminate total over 100 cases (photogram was either losing - or winnig + 1 )
+                    weight = Math.Floor(weight); //floor of all weights to eliminate total over 100 cases (elevation was either losing - or winnig + 1 )
                     totalWeight += weight;
                     component.ChangeWeight(weight);
                 }
             }
 
-            // The shortfall from flooring goes to the first Photogram component. With none, the
+            // The shortfall from flooring goes to the first Elevation component. With none, the
             // filter keeps a total below 100.
             if (totalWeight < 100)
             {
                 for (int i = 0; i < corridorFilter.ComponentCount; i++)
                 {
                     ICostComponent component = corridorFilter.GetComponent(i);
-                    if (component.SourceType == CostComponentSourceType.Photogram)
+                    if (component.SourceType == CostComponentSourceType.Elevation)
                     {
                         component.ChangeWeight(component.Weight + 100 - totalWeight);
                         break;
@@ -320,7 +320,7 @@ namespace NCKoridor.Forms
                         if (component.SourceType == CostComponentSourceType.Slope)
                         {
                             // Only the Slope weight is floored, so the others keep fractions and
-                            // any remainder goes to Photogram below.
+                            // any remainder goes to Elevation below.
                             newWeight = Math.Floor(newWeight);
                         }
 
@@ -336,17 +336,17 @@ namespace NCKoridor.Forms
                 for (int i = 0; i < dgv_CostComponents.RowCount; i++)
                 {
                     // This is always true, so the total row is reached too; the loop relies on
-                    // break after the Photogram row.
+                    // break after the Elevation row.
                     if (i != dgv_CostComponents.RowCount)
                     {
                         DataGridViewRow row = dgv_CostComponents.Rows[i];
                         ICostComponent component = row.Cells["Component"].Value as ICostComponent;
-                        if (component.SourceType == CostComponentSourceType.Photogram)
+                        if (component.SourceType == CostComponentSourceType.Elevation)
                         {
                             double weight;
                             if (double.TryParse(row.Cells["ComponentWeight"].Value as string, NumberStyles.Float, Statics.UsCulture, out weight))
                             {                                
-                                // Adds the leftover to the Photogram weight, e.g. a total of 99
+                                // Adds the leftover to the Elevation weight, e.g. a total of 99
                                 // after flooring adds 1.
                                 double newWeight = weight + (100 - totalWeight);
                                 row.Cells["ComponentWeight"].Value = newWeight.ToString(Statics.UsCulture);

@@ -1,6 +1,4 @@
-using BelraVel.Data;
 using BelraVel.Util;
-using NCKoridor.Screens;
 using NCKoridor.Util;
 using Sylarel.Topology.Geometries;
 using NETUtils.GUI;

@@ -3,7 +3,6 @@ using System.ComponentModel.Design;
 
 using Sylarel;
 using Sylarel.Workflow;
-using Sylarel.Data.Model;
 
 namespace NCKoridor.Workflow
 {

@@ -161,7 +161,7 @@ namespace NCKoridor.Workflow.Operators
 
 
         /// <summary>
-        /// Returns the first cost component whose source is a GeoFunction, or null if there is
+        /// Returns the first cost component whose source is a cost surface, or null if there is
         /// none; later ones are ignored.
         /// </summary>
         private BelraVel.Cost.GeoFuncCostComponent GetGeoFunctionCostComponent(BelraVel.Util.ICorridorFilter corridorFilter)
@@ -170,7 +170,7 @@ namespace NCKoridor.Workflow.Operators
 
             for (int i = 0; i < corridorFilter.ComponentCount; i++)
             {
-                if (corridorFilter.GetComponent(i).SourceType == BelraVel.Cost.CostComponentSourceType.GeoFunction)
+                if (corridorFilter.GetComponent(i).SourceType == BelraVel.Cost.CostComponentSourceType.SylarelLayer)
                 {
                     comp = corridorFilter.GetComponent(i) as BelraVel.Cost.GeoFuncCostComponent;
                     break;

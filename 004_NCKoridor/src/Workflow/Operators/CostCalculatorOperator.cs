@@ -228,9 +228,8 @@ namespace NCKoridor.Workflow.Operators
                 if (table.IsClosed)
                     table.Open();
 
-                // The do-while reads the current row before the first Next, which assumes the
-                // opened table is already on its first row.
-                do
+                // The opened table stands before its first row; each Next moves onto the next one.
+                while (table.Next())
                 {
                     var row = table.Current;
                     // Only line strings are taken; rows with other or no geometry are skipped
@@ -250,7 +249,7 @@ namespace NCKoridor.Workflow.Operators
                         }
                     }
 
-                } while (table.Next());
+                }
 
                 table.Close();
             }

@@ -1,5 +1,4 @@
 using Sylarel;
-using Sylarel.Data.Model;
 using Sylarel.Interop;
 using Sylarel.Interop.NcApi;
 

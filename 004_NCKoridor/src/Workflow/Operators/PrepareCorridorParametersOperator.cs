@@ -12,8 +12,6 @@ using Sylarel.Data;
 using Sylarel.GeoFunction;
 using Sylarel.Interop;
 using Sylarel.Interop.Extensions.BDialog;
-using Sylarel.Interop.Extensions.NMath;
-using Sylarel.Interop.Extensions.StringLi;
 using Sylarel.Interop.NcApi;
 using Sylarel.Interop.NMath;
 using Sylarel.Topology.Geometries;
@@ -187,10 +185,8 @@ namespace NCKoridor.Workflow.Operators
             GeoFuncCostComponent component = null;
             for (int i = 0; i < _filterCarrier.Filter.ComponentCount; i++)
             {
-                // Only the first component whose source is not slope is taken, and it is then
-                // cast; a non-slope component of another type yields null here, so the caller
-                // would add a second geo-function component.
-                if (_filterCarrier.Filter.GetComponent(i).SourceType == CostComponentSourceType.NOT_SLOPE_SOURCE)
+                // Only the first cost-surface component is taken.
+                if (_filterCarrier.Filter.GetComponent(i).SourceType == CostComponentSourceType.SylarelLayer)
                 {
                     component = _filterCarrier.Filter.GetComponent(i) as GeoFuncCostComponent;
                     break;
@@ -292,11 +288,6 @@ namespace NCKoridor.Workflow.Operators
                 var soclus = GetSpecialResult(limitCollection, _filterCarrier.Filter.Resolution);
                 var proh = GetProhibitedAreas();
                 var points = GetConstHeightItems();
-
-                var distributionFunction = _filterCarrier.CreateDistributionFunction(ValueLimits.Instance,
-                    _filterCarrier.Filter.Resolution,
-                    CorridorUtil.Instance);
-
 
                 Output.Data = new DorneVoAnalysisParameters(_filterCarrier, aramiDataFuc, limitCollection, soclus,
                     proh, points);
