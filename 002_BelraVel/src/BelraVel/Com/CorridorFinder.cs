@@ -442,19 +442,19 @@ namespace BelraVel.Com
                                 int specialNum = special.Num;
                                 Coor specialFirstCoor = special[0].C;
 
-                                // If the line starts at the previous point it is added back to
-                                // front, otherwise front to back; the first vertex is skipped in
-                                // both cases.
+                                // If the line starts at the previous point it is added front to
+                                // back, otherwise back to front; the vertex at the previous point
+                                // is skipped in both cases.
                                 if (Math.Abs(specialFirstCoor.Y - prevPoint.Y) < 1.0E-5 && Math.Abs(specialFirstCoor.X - prevPoint.X) < 1.0E-5)
                                 {
-                                    for (int i = specialNum - 1; i > 0; i--)
+                                    for (int i = 1; i < specialNum; i++)
                                     {
                                         resultPoly.Add(special[i]);
                                     }
                                 }
                                 else
                                 {
-                                    for (int i = 1; i < specialNum; i++)
+                                    for (int i = specialNum - 2; i >= 0; i--)
                                     {
                                         resultPoly.Add(special[i]);
                                     }
