@@ -252,7 +252,8 @@ namespace Sylarel.Workflow
                     Convert.ToString(v.Value, CultureInfo.InvariantCulture)))).ToString();
         }
 
-        /// <summary>Restores what SaveTo wrote: each variable's value in its current type.</summary>
+        /// <summary>Restores what SaveTo wrote: each variable's value in its current type, without
+        /// raising ValueChanged.</summary>
         public virtual bool LoadFrom(string xml)
         {
             XElement root;
@@ -268,10 +269,9 @@ namespace Sylarel.Workflow
                 return false;
             foreach (var element in root.Elements("Variable"))
             {
-                var variable = Variables.GetNamedVariables().FirstOrDefault(v => v.Name == (string)element.Attribute("Name"));
-                if (variable != null)
-                    variable.Value = variable.Value == null ? element.Value
-                        : Convert.ChangeType(element.Value, variable.Value.GetType(), CultureInfo.InvariantCulture);
+                var variable = Variables.GetNamedVariables().OfType<SylarelVariable>().FirstOrDefault(v => v.Name == (string)element.Attribute("Name"));
+                variable?.Restore(variable.Value == null ? element.Value
+                    : Convert.ChangeType(element.Value, variable.Value.GetType(), CultureInfo.InvariantCulture));
             }
             return true;
         }
@@ -432,6 +432,11 @@ namespace Sylarel.Workflow.Variables
                 this.value = value;
                 ValueChanged?.Invoke(this);
             }
+        }
+
+        internal void Restore(object saved)
+        {
+            value = saved;
         }
     }
 
