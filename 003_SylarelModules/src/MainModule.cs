@@ -8,6 +8,8 @@ using Sylarel.Workflow;
 using System.Windows.Forms;
 using System.Reflection;
 
+[assembly: SylarelModule(typeof(Sylarel.Modules.MainModule))]
+
 namespace Sylarel.Modules
 {
     public sealed class MainModule : SylarelModule

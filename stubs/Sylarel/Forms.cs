@@ -15,10 +15,10 @@ namespace Sylarel.Windows.Forms
         private readonly Label primary = new Label { Dock = DockStyle.Top, Height = 20, Font = new Font(SystemFonts.DefaultFont, FontStyle.Bold) };
         private readonly Label secondary = new Label { Dock = DockStyle.Fill };
         private readonly Button help = new Button { Dock = DockStyle.Right, Width = 24, Text = "?" };
+        private readonly Panel banner = new Panel { Dock = DockStyle.Top, Height = 48 };
 
         public SylarelForm()
         {
-            var banner = new Panel { Dock = DockStyle.Top, Height = 48 };
             banner.Controls.Add(secondary);
             banner.Controls.Add(primary);
             banner.Controls.Add(help);
@@ -54,12 +54,11 @@ namespace Sylarel.Windows.Forms
         /// <summary>Whether the host keeps the dialog's size and place between uses.</summary>
         public bool StoreSettings { get; set; }
 
-        /// <summary>Banner and footer take their edges before the dialog's own filling content.</summary>
+        /// <summary>Banner and footer take the outer edges before the dialog's own panels.</summary>
         protected override void OnLoad(EventArgs e)
         {
-            foreach (Control control in Controls)
-                if (control.Dock == DockStyle.Fill)
-                    control.BringToFront();
+            banner.SendToBack();
+            Footer.SendToBack();
             base.OnLoad(e);
         }
     }
