@@ -51,7 +51,7 @@ namespace NcKoridor.Tests
         }
 
         [Fact]
-        public void EachLineGetsARouteBetweenItsEnds()
+        public void EachLineGetsARouteBetweenItsEndsUntilTheInputHoldsPoints()
         {
             var c = World(new Geometry[] { Corridor.Line(100, 100, 300, 50, 900, 100), Corridor.Line(100, 900, 900, 900) });
             Assert.True(c.Run(c.Finder).Success);
@@ -59,6 +59,10 @@ namespace NcKoridor.Tests
             Assert.Equal(2, routes.Length);
             Assert.True(Near(routes[0].First(), 100, 100) && Near(routes[0].Last(), 900, 100));
             Assert.True(Near(routes[1].First(), 100, 900) && Near(routes[1].Last(), 900, 900));
+
+            c.Input(c.Finder, Corridor.Points, Corridor.Table(new Point(100, 100), new Point(500, 500), new Point(900, 100)));
+            Assert.True(c.Run(c.Finder).Success);
+            Assert.Single(Corridor.Rows(c.Finder.Output.Data));
         }
 
         [Fact]

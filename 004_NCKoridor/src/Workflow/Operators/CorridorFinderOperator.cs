@@ -50,8 +50,8 @@ namespace NCKoridor.Workflow.Operators
         }
 
         /// <summary>
-        /// Set by GetStartEndPoints as soon as any LineString row is read, so a single line in the
-        /// input switches Run to pairwise line mode for the whole table.
+        /// Cleared and set by GetStartEndPoints as soon as any LineString row is read, so a single
+        /// line in the input switches Run to pairwise line mode for the whole table.
         /// </summary>
         bool _A_And_B_Point_Is_Line = false;
         /// <summary>
@@ -706,6 +706,7 @@ namespace NCKoridor.Workflow.Operators
         private List<Coor> GetStartEndPoints()
         {
             var points = new List<Coor>();
+            _A_And_B_Point_Is_Line = false;
 
             var SP_STARTEND_POINTS = Inputs.GetItem(INPUT_INDEX_A_AND_B_POINTS).DataCollection.GetItem(0) as ISpatialTable;
             if (SP_STARTEND_POINTS != null)
