@@ -90,8 +90,6 @@ namespace Sylarel.Interop.Extensions.BDialog
 {
     public enum NC_MessageType
     {
-        Information,
-        Warning,
         Error
     }
 

@@ -96,8 +96,6 @@ namespace Sylarel.Data
             this.table = table;
         }
 
-        public int Count => table.Columns.Count;
-
         public void Add(ISylarelColumn column)
         {
             table.Columns.Add((DataColumn)column);
@@ -140,11 +138,8 @@ namespace Sylarel.Data
         public PrimaryIndex(ISylarelTable table, string name, string[] columns)
         {
             this.table = (DataTable)table;
-            Name = name;
             this.columns = columns;
         }
-
-        public string Name { get; }
 
         public void CreateIndex()
         {
@@ -180,10 +175,8 @@ namespace Sylarel.Data
 
     public interface ISylarelTable : IDisposable
     {
-        string TableName { get; }
         SylarelColumnCollection Columns { get; }
         DataRowCollection Rows { get; }
-        IndexCollection Indexes { get; }
         Criteria Criteria { get; }
         ISylarelRow Current { get; }
         ISylarelColumn NewColumn(string name, SylarelDataType type);

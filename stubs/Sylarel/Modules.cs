@@ -91,21 +91,12 @@ namespace Sylarel.Interop.Modules
 
     public class MenuItemClickEventArgs : EventArgs
     {
-        public MenuItemClickEventArgs(int itemId)
-        {
-            ItemId = itemId;
-        }
-
-        public int ItemId { get; }
     }
 
     /// <summary>What the host calls on a registered module.</summary>
     public interface ISylarelModuleEvents
     {
-        bool BeforeEvent(SylarelEventArgs e);
         bool AfterEvent(SylarelEventArgs e);
-        int MenuItemClick(MenuItemClickEventArgs e);
-        bool Close();
     }
 
     public abstract class SylarelModule : ISylarelModuleEvents
@@ -154,12 +145,6 @@ namespace Sylarel.Interop.Modules
 
         protected virtual bool OnClose() => true;
 
-        bool ISylarelModuleEvents.BeforeEvent(SylarelEventArgs e) => OnBeforeEvent(e);
-
         bool ISylarelModuleEvents.AfterEvent(SylarelEventArgs e) => OnAfterEvent(e);
-
-        int ISylarelModuleEvents.MenuItemClick(MenuItemClickEventArgs e) => OnMenuItemClick(e);
-
-        bool ISylarelModuleEvents.Close() => OnClose();
     }
 }

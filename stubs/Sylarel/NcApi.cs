@@ -11,12 +11,10 @@ namespace Sylarel.Interop.NcApi
 {
     public interface ISylarel6BackRef
     {
-        int Ref { get; }
     }
 
     public enum NcObjectType
     {
-        All = 0,
         LS = 7
     }
 
@@ -85,7 +83,6 @@ namespace Sylarel.Interop.NcApi
 
     internal class BackRef : ISylarel6BackRef
     {
-        public int Ref { get; set; }
     }
 
     internal class ObjectCollection : ISylarelObjectCollection
@@ -163,7 +160,6 @@ namespace Sylarel.Interop.NcApi
     public class HostSylarel : ISylarel, IObjectDraw, ICoorMapper, IUnitSettings
     {
         private readonly SylarelUtils utils = new SylarelUtils();
-        private int lastBackRef;
 
         /// <summary>The modules registered for the host's events.</summary>
         public List<ISylarelModuleEvents> Modules { get; } = new List<ISylarelModuleEvents>();
@@ -200,7 +196,7 @@ namespace Sylarel.Interop.NcApi
 
         public ISylarel6BackRef NewBackRef(int reference)
         {
-            return new BackRef { Ref = reference < 0 ? ++lastBackRef : reference };
+            return new BackRef();
         }
 
         /// <summary>Stores the poly's name as the object's polyline name.</summary>

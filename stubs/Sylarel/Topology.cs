@@ -45,11 +45,6 @@ namespace Sylarel.Topology.Geometries
         {
             return X == other.X && Y == other.Y;
         }
-
-        public override string ToString()
-        {
-            return FormattableString.Invariant($"({X} {Y} {Z})");
-        }
     }
 
     public class Envelope
