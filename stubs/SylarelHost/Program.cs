@@ -33,7 +33,12 @@ namespace SylarelHost
                 Console.Error.WriteLine("usage: SylarelHost load|run|cost|criteria [--option value ...]");
                 return 2;
             }
-            options = Enumerable.Range(0, (args.Length - 1) / 2).ToDictionary(i => args[2 * i + 1].TrimStart('-'), i => args[2 * i + 2]);
+            options = new Dictionary<string, string>();
+            for (int i = 1; i < args.Length; i++)
+            {
+                bool flag = i + 1 == args.Length || args[i + 1].StartsWith("--");
+                options[args[i].TrimStart('-')] = flag ? "true" : args[++i];
+            }
             Host.IsGeo = Option("geographic") == "true";
             Host.ProjectFile = Path.GetFullPath(Option("project") ?? "project.ncz");
             if (!Load())
