@@ -216,13 +216,13 @@ namespace Sylarel.Interop.NMath
         /// <summary>A closed poly becomes a Polygon (its Ins as holes), any other a LineString.</summary>
         public Geometry ToGeometry()
         {
-            var coords = vertices.Select(v => new Coordinate(v.C.X, v.C.Y, v.Z)).ToArray();
+            var line = Geometry.FromPolyLine(this);
             if (!IsClosed)
-                return new LineString(coords);
+                return line;
             var holes = new LinearRing[Ins.Num];
             for (int i = 0; i < Ins.Num; i++)
-                holes[i] = new LinearRing(Ins[i].vertices.Select(v => new Coordinate(v.C.X, v.C.Y, v.Z)).ToArray());
-            return new Polygon(new LinearRing(coords), holes);
+                holes[i] = new LinearRing(Geometry.FromPolyLine(Ins[i]).GetCoordinates());
+            return new Polygon(new LinearRing(line.GetCoordinates()), holes);
         }
     }
 
