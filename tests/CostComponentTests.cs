@@ -16,7 +16,7 @@ namespace NcKoridor.Tests
 
             slope.NormalizationMin = 10;
             slope.NormalizationMax = 30;
-            Assert.Equal(100.0 * 10 / 30 - 10, slope.GetNormalizedCost(0.2), 6);
+            Assert.Equal(50, slope.GetNormalizedCost(0.2), 6);
         }
 
         [Fact]

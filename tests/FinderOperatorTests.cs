@@ -96,6 +96,29 @@ namespace NcKoridor.Tests
         }
 
         [Fact]
+        public void ACostSurfaceWeightedInTheCriteriaSendsTheRouteRoundItsDearBand()
+        {
+            var c = new Corridor();
+            var surface = Host.Grid(10, 10, 100, (x, y) => y > 400 && y < 600 && x < 300 ? 90 : 10);
+            var filter = new BelraVel.Util.CorridorFilter();
+            var slope = new BelraVel.Cost.SlopeCostComponent();
+            slope.ChangeWeight(71);
+            filter.AddComponent(slope);
+            var other = new BelraVel.Cost.GeoFuncCostComponent(10, 90, surface);
+            other.ChangeWeight(29);
+            filter.AddComponent(other);
+            Corridor.Set(c.Prepare, "criterias", filter.SaveToXML());
+            c.Input(c.Prepare, Corridor.Terrain, Host.Grid(40, 40, 25, (x, y) => 100))
+                .Input(c.Prepare, Corridor.CostSurface, surface)
+                .Input(c.Finder, Corridor.Points, Corridor.Table(new Point(100, 200), new Point(100, 900)));
+            var result = c.Run(c.Finder);
+            Assert.True(result.Success, result.Message);
+            var route = Route(Assert.Single(Corridor.Rows(c.Finder.Output.Data)));
+            Assert.True(Near(route.Last(), 100, 900));
+            Assert.DoesNotContain(route, p => p.X < 300 && p.Y > 400 && p.Y < 600);
+        }
+
+        [Fact]
         public void MissingOrUnusableInputsGiveTheirMessages()
         {
             var unlinked = new NCKoridor.Workflow.CorridorAnalysisOperatorProvider().Operators.GetItem(1).Run();

@@ -235,9 +235,8 @@ namespace BelraVel.Cost
             // -20..20 gives min 0, max 20, so val -10 maps to 50.
             if (NormalizationMax*NormalizationMin <= 0)
                 min = 0;
-            // Example for 10..30: min 10, max 30, val 20 gives 100 × 10 / 30 − 10 ≈ 23.3; the
-            // trailing subtraction is outside the division.
-            return 100 * (Math.Abs(val) - min) / max - min;
+            // Example for 10..30: min 10, max 30, val 20 gives 100 × 10 / 20 = 50.
+            return 100 * (Math.Abs(val) - min) / (max - min);
         }
 
         /// <summary>
