@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using BelraVel.Analysis;
 using Xunit;
@@ -24,6 +26,33 @@ namespace NcKoridor.Tests
                 .Select(p => string.Join(" ", p.Select(q => q.X + "," + q.Y))).ToList();
 
             Assert.Equal(new[] { "1,0 3,0", "1,0 2,1 3,0", "1,0 3,0" }, paths);
+        }
+
+        [Fact]
+        public void TheProjectDatabaseAnalyzerFindsTheSamePathsAsTheInMemoryOne()
+        {
+            Host.Start();
+            Host.Sylarel.ProjectFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ncz");
+            var found = new List<string[]>();
+            foreach (AnalyzerBase analyzer in new AnalyzerBase[] { new InMemoryAnalyzer(80), new DiscUsingAnalyzer() })
+            {
+                // A 5 x 5 grid, each way priced apart; the middle column is dear.
+                for (uint x = 0; x < 5; x++)
+                    for (uint y = 0; y < 5; y++)
+                        foreach (var (u, v) in new[] { (x + 1, y), (x, y + 1) })
+                            if (u < 5 && v < 5)
+                            {
+                                float cost = 1 + (x * 7 + y * 13 + u) % 11 / 10f + (x == 2 || u == 2 ? 4 + y : 0);
+                                analyzer.AddGridElement(x, y, u, v, cost, true);
+                                analyzer.AddGridElement(u, v, x, y, cost + 0.05f, true);
+                            }
+                analyzer.DoneAdding();
+                found.Add(analyzer.GetKShortestPath(0, 2, 4, 2, 2, 3).Cast<IList<Point>>()
+                    .Select(p => string.Join(" ", p.Select(q => q.X + "," + q.Y))).ToArray());
+            }
+            Assert.Equal(2, found[0].Length);
+            Assert.NotEqual(found[0][0], found[0][1]);
+            Assert.Equal(found[0], found[1]);
         }
 
         [Fact]

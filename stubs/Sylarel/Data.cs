@@ -150,6 +150,9 @@ namespace Sylarel.Data
                 key.AutoIncrementSeed = 1;
             }
             table.PrimaryKey = keys;
+            // As in a database, rows meet the key when they are committed (Update): callers add a
+            // row first and set its key values after.
+            table.BeginLoadData();
         }
     }
 
@@ -302,7 +305,16 @@ namespace Sylarel.Data
 
         public void DeleteAll() => Rows.Clear();
 
-        public void Update() => AcceptChanges();
+        /// <summary>Commits the rows; a key index refuses a missing or repeated key here.</summary>
+        public void Update()
+        {
+            if (PrimaryKey.Length > 0)
+            {
+                EndLoadData();
+                BeginLoadData();
+            }
+            AcceptChanges();
+        }
 
         /// <summary>Tables are shared handles: a clone is the table itself.</summary>
         public T Clone<T>() where T : ISylarelTable => (T)(object)this;
