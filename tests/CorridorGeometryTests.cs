@@ -81,6 +81,9 @@ namespace NcKoridor.Tests
             routes.Add(Host.Sylarel.NewObject(Cases.PolyCase), Host.Sylarel.NewBackRef(-1), route, System.IntPtr.Zero);
             var corner = Poly(0, 0, 200, 5, 400, -5, 600, 0, 600, 200, 605, 400, 595, 600, 600, 800);
             routes.Add(Host.Sylarel.NewObject(Cases.PolyCase), Host.Sylarel.NewBackRef(-1), corner, System.IntPtr.Zero);
+            var ell = Enumerable.Range(0, 54).SelectMany(i => new double[] { i * 6, 0 })
+                .Concat(Enumerable.Range(0, 117).SelectMany(i => new double[] { 320, i * 6 })).Concat(new double[] { 320, 700 });
+            routes.Add(Host.Sylarel.NewObject(Cases.PolyCase), Host.Sylarel.NewBackRef(-1), Poly(ell.ToArray()), System.IntPtr.Zero);
 
             var simplified = new CorridorSimplifier(specials).Simplify(routes);
 
@@ -90,6 +93,8 @@ namespace NcKoridor.Tests
             Assert.Equal(new double[] { 0, 900, 1000, 1100, 1200, 1400 }, xs);
             simplified.Get(1, ref result);
             Assert.Equal(new[] { "0,0", "600,0", "600,800" }, result.P.GetCoordinates().Select(c => c.C.X + "," + c.C.Y));
+            simplified.Get(2, ref result);
+            Assert.Equal(new[] { "0,0", "320,0", "320,700" }, result.P.GetCoordinates().Select(c => c.C.X + "," + c.C.Y));
         }
     }
 }

@@ -5,9 +5,10 @@ using Sylarel.Topology.Geometries;
 namespace LinearRegression
 {
     /// <summary>
-    /// Fits a least-squares line through the collected points. Where an inner point lies farther
-    /// than maxDistance from the fitted line the run is split there and each part is fitted on its
-    /// own, so the result keeps the first point, the split points and the last point.
+    /// Straightens the collected points: each part becomes the line from its first point to its
+    /// last. Where an inner point lies farther than maxDistance from that line the run is split
+    /// there and each part is straightened on its own, so the result keeps the first point, the
+    /// split points and the last point, and no collected point lies farther than maxDistance from it.
     /// </summary>
     public class LinearRegressionImp : ILinearRegression
     {
@@ -61,41 +62,21 @@ namespace LinearRegression
         }
 
         /// <summary>
-        /// Fits the line through the points' centroid along their principal direction (orthogonal
-        /// least squares, so steep runs fit as well as flat ones) and returns the inner point
-        /// farthest from it beyond maxDistance, or -1.
+        /// Returns the inner point farthest beyond maxDistance from the line from points[first] to
+        /// points[last], or -1.
         /// </summary>
         private int FarthestInnerPoint(int first, int last)
         {
-            int n = last - first + 1;
-            if (n < 3)
-                return -1;
-
-            double mx = 0, my = 0;
-            for (int i = first; i <= last; i++)
-            {
-                mx += points[i].X;
-                my += points[i].Y;
-            }
-            mx /= n;
-            my /= n;
-
-            double sxx = 0, syy = 0, sxy = 0;
-            for (int i = first; i <= last; i++)
-            {
-                double dx = points[i].X - mx, dy = points[i].Y - my;
-                sxx += dx * dx;
-                syy += dy * dy;
-                sxy += dx * dy;
-            }
-            double angle = 0.5 * Math.Atan2(2 * sxy, sxx - syy);
-            double cos = Math.Cos(angle), sin = Math.Sin(angle);
+            double mx = points[first].X, my = points[first].Y;
+            double dx = points[last].X - mx, dy = points[last].Y - my;
+            double length = Math.Sqrt(dx * dx + dy * dy);
 
             int farthest = -1;
             double farthestDistance = maxDistance;
             for (int i = first + 1; i < last; i++)
             {
-                double distance = Math.Abs((points[i].X - mx) * sin - (points[i].Y - my) * cos);
+                double px = points[i].X - mx, py = points[i].Y - my;
+                double distance = length > 0 ? Math.Abs(px * dy - py * dx) / length : Math.Sqrt(px * px + py * py);
                 if (distance > farthestDistance)
                 {
                     farthestDistance = distance;
