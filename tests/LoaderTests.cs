@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using Sylarel.GeoFunction;
 using Sylarel.Interop.Modules;
 using Sylarel.Workflow;
@@ -42,6 +45,36 @@ namespace NcKoridor.Tests
             Assert.Equal("Koridor Analizi Modülü", info.Description);
             Assert.Equal(typeof(NCKoridor.Util.CUtils).Assembly.GetName().Version, info.Version);
             Assert.Equal(new DateTime(2009, 8, 1), info.Date);
+            Assert.NotNull(typeof(Sylarel.Interop.Main).GetMethod("EXTPROCS34").GetCustomAttribute<DllExportAttribute>());
+        }
+
+        private static void SaveDependency()
+        {
+            var folder = Path.Combine((string)AppDomain.CurrentDomain.GetData("folder"), "TOOLS", "UTILS", "NETTOOLS");
+            Directory.CreateDirectory(folder);
+            var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("NcKoridorDependency"), AssemblyBuilderAccess.Save, folder);
+            assembly.DefineDynamicModule("NcKoridorDependency", "NcKoridorDependency.dll").DefineType("Tool", TypeAttributes.Public).CreateType();
+            assembly.Save("NcKoridorDependency.dll");
+        }
+
+        [Fact]
+        public void ADependencyMissingBesideTheHostIsLoadedFromItsToolsFolder()
+        {
+            Extprocs(out _);
+            // Built in another domain, so this one meets the dependency first when it asks for it.
+            var builder = AppDomain.CreateDomain("builder", null,
+                new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(LoaderTests).Assembly.Location) });
+            builder.SetData("folder", Application.StartupPath);
+            builder.DoCallBack(SaveDependency);
+            AppDomain.Unload(builder);
+            try
+            {
+                Assert.NotNull(Assembly.Load("NcKoridorDependency, Version=0.0.0.0, Culture=neutral, PublicKeyToken=null").GetType("Tool"));
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(Application.StartupPath, "TOOLS"), true);
+            }
         }
 
         [Fact]

@@ -17,12 +17,19 @@ namespace Sylarel.Interop
 
 		private static SylarelModule Module;
 
+		/// <summary>
+		/// Holds the init callback handed to the host, so it is not collected while the host may
+		/// still call it.
+		/// </summary>
+		private static ModuleInitializeHandler InitHandler;
+
 		public static string ModuleName;
 
 		/// <summary>
 		/// Export the host calls first. Fills init with the callback and leaves close empty;
 		/// returns false on any failure, after logging it.
 		/// </summary>
+		[DllExport]
 		public static bool EXTPROCS34(ref IntPtr init, ref IntPtr close, IntPtr sylarelPtr)
 		{
 			try
@@ -39,9 +46,10 @@ namespace Sylarel.Interop
 
 				if (Module.IsAvailable)
 				{
-					// Module is static, so the delegate must also stay referenced for as long as
-					// the host may call it; otherwise it can be collected.
-					init = Marshal.GetFunctionPointerForDelegate(new ModuleInitializeHandler(OnInit));
+					// The delegate stays referenced in a static field for as long as the host may
+					// call it; otherwise it could be collected.
+					InitHandler = new ModuleInitializeHandler(OnInit);
+					init = Marshal.GetFunctionPointerForDelegate(InitHandler);
 					close = IntPtr.Zero;
 					Log.WriteEntry(ModuleName + " yüklenme başarılı.", System.Diagnostics.EventLogEntryType.Information);
 					return true;

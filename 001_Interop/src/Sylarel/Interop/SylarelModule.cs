@@ -155,15 +155,14 @@ namespace Sylarel.Interop
 								var p = Directory.GetFiles(
 									Path.Combine(Application.StartupPath, @"TOOLS\UTILS\NETTOOLS"),
 									n, SearchOption.AllDirectories).FirstOrDefault();
-								if (LoadAssembly(p) != null)
+								if ((t = LoadAssembly(p)) != null)
 									Log.WriteEntry("The dependency '" + n + "' has been loaded by modul loader.", System.Diagnostics.EventLogEntryType.Information);
 								else
 									Log.WriteEntry("The dependency '" + n + "' cannot be found.", System.Diagnostics.EventLogEntryType.Warning);
 							}
 						}
 					}
-					// Returns only an assembly already in the domain; one just loaded here is not
-					// returned, so the runtime retries on its own.
+					// Returns the assembly already in the domain, or the one just loaded here.
 					return t;
 				}
 				catch (Exception x)
