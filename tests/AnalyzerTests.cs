@@ -56,6 +56,20 @@ namespace NcKoridor.Tests
         }
 
         [Fact]
+        public void ProjectDatabaseKeepsNodeIdsBeyondFloatPrecision()
+        {
+            Host.Start();
+            Host.Sylarel.ProjectFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ncz");
+            // Column 1000 numbers its nodes from 17,000,000 on, where a float steps by two.
+            var analyzer = new DiscUsingAnalyzer();
+            for (uint y = 0; y < 3; y++)
+                analyzer.AddGridElement(1000, y, 1000, y + 1, 1, false);
+            analyzer.DoneAdding();
+            var path = Assert.Single(analyzer.GetKShortestPath(1000, 0, 1000, 3, 1, 2).Cast<IList<Point>>());
+            Assert.Equal(new[] { "1000,1", "1000,2", "1000,3" }, path.Select(q => q.X + "," + q.Y));
+        }
+
+        [Fact]
         public void NoPathEndsTheAlternatives()
         {
             var analyzer = new InMemoryAnalyzer(2);
@@ -63,6 +77,8 @@ namespace NcKoridor.Tests
             analyzer.AddGridElement(5, 0, 6, 0, 1, false);
             analyzer.DoneAdding();
             Assert.Empty(analyzer.GetKShortestPath(0, 0, 6, 0, 2, 2).Cast<object>());
+            // Start and end on one node: each alternative is the empty path.
+            Assert.Equal(new[] { 0, 0 }, analyzer.GetKShortestPath(0, 0, 0, 0, 2, 2).Cast<IList<Point>>().Select(p => p.Count));
         }
     }
 }

@@ -3,6 +3,7 @@ using BelraVel.Com;
 using BelraVel.Cost;
 using BelraVel.Util;
 using Sylarel.Interop.NMath;
+using Sylarel.Topology;
 using Sylarel.Topology.Geometries;
 using Xunit;
 
@@ -65,8 +66,38 @@ namespace NcKoridor.Tests
             Assert.Equal(100, alongBridge.Length, 6);
             Assert.Equal(4 * 200 + 100, alongBridge.TotalCost, 4);
 
+            // A piece reached from the route, and a second piece ending where it starts.
+            specials.Add(Host.Sylarel.NewObject(Cases.PolyCase), Host.Sylarel.NewBackRef(-1), Poly(300, 100, 400, 100), System.IntPtr.Zero);
+            var ontoBridge = GeoFunction(filter, specials).Calculate(Poly(300, 0, 300, 100, 300, 200, 300, 300), false);
+            Assert.Equal(100, ontoBridge.Length, 6);
+            Assert.Equal(4 * 200 + 100, ontoBridge.TotalCost, 4);
+
+            // In geographic mode a piece is priced by its length in metres.
+            var geographic = GeoFunction(filter, specials).Calculate(Poly(300, 100, 300, 200, 300, 300), true);
+            Assert.Equal(4 * GisHelper.DegreeToMeter(200), geographic.TotalCost, 4);
+            Assert.Equal(GisHelper.DegreeToMeter(1) / 2, CorridorUtil.Instance.CalculateGeographicLength(new Coor(10, 60), new Coor(11, 60)), 4);
+
             slope.Max = 5;
             Assert.Null(GeoFunction(filter, specials).Calculate(Poly(100, 100, 300, 100), false));
+        }
+
+        [Fact]
+        public void NetworkSegmentsAreFreeOnlyAlongASpecialPiece()
+        {
+            var filter = new CorridorFilter();
+            var elevation = new ElevationCostComponent { Max = 500 };
+            elevation.ChangeWeight(40);
+            filter.AddComponent(elevation);
+            var specials = Host.Sylarel.NewCollection(0);
+            specials.Add(Host.Sylarel.NewObject(Cases.PolyCase), Host.Sylarel.NewBackRef(-1), Poly(300, 100, 300, 300), System.IntPtr.Zero);
+            specials.Add(Host.Sylarel.NewObject(Cases.PolyCase), Host.Sylarel.NewBackRef(-1), Poly(500, 100, 500, 300), System.IntPtr.Zero);
+            var slopes = new System.Collections.Generic.Dictionary<CostComponentSourceType, double>
+                { { CostComponentSourceType.Slope, 0 }, { CostComponentSourceType.LateralSlope, 0 } };
+            var geo = GeoFunction(filter, specials);
+
+            Assert.Equal(200, geo.Calculate(new Coor3D(300, 100, 0), new Coor3D(500, 100, 0), slopes, false), 6);
+            Assert.Equal(-1, geo.Calculate(new Coor3D(100, 100, 600), new Coor3D(200, 100, 0), slopes, false));
+            Assert.Equal("2,1,3", CorridorUtil.Instance.ConvertToString(new Coor3D(1, 2, 3)));
         }
 
         [Fact]
@@ -84,6 +115,7 @@ namespace NcKoridor.Tests
             var ell = Enumerable.Range(0, 54).SelectMany(i => new double[] { i * 6, 0 })
                 .Concat(Enumerable.Range(0, 117).SelectMany(i => new double[] { 320, i * 6 })).Concat(new double[] { 320, 700 });
             routes.Add(Host.Sylarel.NewObject(Cases.PolyCase), Host.Sylarel.NewBackRef(-1), Poly(ell.ToArray()), System.IntPtr.Zero);
+            routes.Add(Host.Sylarel.NewObject(Cases.PolyCase), Host.Sylarel.NewBackRef(-1), Poly(0, 0, 500, 0, 1000, 0, 1100, 0, 1200, 0), System.IntPtr.Zero);
 
             var simplified = new CorridorSimplifier(specials).Simplify(routes);
 
@@ -95,6 +127,8 @@ namespace NcKoridor.Tests
             Assert.Equal(new[] { "0,0", "600,0", "600,800" }, result.P.GetCoordinates().Select(c => c.C.X + "," + c.C.Y));
             simplified.Get(2, ref result);
             Assert.Equal(new[] { "0,0", "320,0", "320,700" }, result.P.GetCoordinates().Select(c => c.C.X + "," + c.C.Y));
+            simplified.Get(3, ref result);
+            Assert.Equal(new double[] { 0, 500, 1000, 1100, 1200 }, result.P.GetCoordinates().Select(c => c.C.X));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using BelraVel.Cost;
 using Sylarel.Interop.NMath;
 using Xunit;
@@ -33,6 +34,9 @@ namespace NcKoridor.Tests
             elevation.ChangeWeight(40);
             Assert.Equal(-1, elevation.GetCost(new Coor3D(0, 0, 600)));
             Assert.Equal(0.4 * 10, elevation.GetCost(new Coor3D(0, 0, 100)), 6);
+
+            var aspect = new GeographicExposureCostComponent { WestCost = 30, NorthEastCost = 5 };
+            Assert.Equal(new[] { 0.0, 30, 5 }, new[] { 0, 2, 7 }.Select(tag => aspect.GetNormalizedCost(tag)));
         }
 
         [Fact]

@@ -54,6 +54,8 @@ namespace NcKoridor.Tests
             Assert.Equal("12.5-3-0.1-0.4", text);
             var parsed = CompoundResult.FromFormattedString(text);
             Assert.Equal(new[] { 12.5, 3, 0.1, 0.4 }, new[] { parsed.ResultLength, parsed.ResultCost, parsed.AvgSlope, parsed.MaxSlope });
+            parsed = CompoundResult.FromFormattedString(new CompoundResult("", "", 12.5, -3, 0.00001, -0.4).ToString());
+            Assert.Equal(new[] { 12.5, -3, 0.00001, -0.4 }, new[] { parsed.ResultLength, parsed.ResultCost, parsed.AvgSlope, parsed.MaxSlope });
             var results = new List<CompoundResult> { new CompoundResult("", "", 1, 9, 0, 0), new CompoundResult("", "", 2, 4, 0, 0) };
             results.Sort();
             Assert.Equal(new[] { 4.0, 9 }, results.Select(r => r.ResultCost));

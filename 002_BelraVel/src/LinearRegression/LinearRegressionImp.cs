@@ -40,7 +40,8 @@ namespace LinearRegression
             var result = new List<Coordinate>();
             if (points.Count > 0)
             {
-                Fit(0, points.Count - 1, result);
+                if (points.Count > 1)
+                    Fit(0, points.Count - 1, result);
                 result.Add(points[points.Count - 1]);
             }
             return new LineString(result.ToArray());

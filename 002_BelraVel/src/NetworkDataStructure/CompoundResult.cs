@@ -30,7 +30,7 @@ namespace NetworkDataStructure
         }
 
         public CompoundResult(ISylarelLineString geometry, string guideResult, double length, double cost, double avgSlope, double maxSlope)
-            : this(string.Empty, guideResult, length, cost, avgSlope, maxSlope) {
+            : this((string)null, guideResult, length, cost, avgSlope, maxSlope) {
                 this.Geometry = geometry;
         }
 
@@ -70,11 +70,10 @@ namespace NetworkDataStructure
         /// </summary>
         public static ICompoundResult FromFormattedString(string formatted)
         {
-            // Empty entries are dropped, so a negative number's leading '-' is taken as a
-            // separator. The minus sign is lost, or the count no longer equals 4 and the call
-            // throws.
-            var splits = formatted.Split(new char[] { seperator }, System.StringSplitOptions.RemoveEmptyEntries);
-            var numStyle = System.Globalization.NumberStyles.Number;
+            // A '-' right after another '-', after an exponent's 'E' or at the start is a minus
+            // sign, not a separator, so "2-1E-05--3" splits into "2", "1E-05" and "-3".
+            var splits = System.Text.RegularExpressions.Regex.Split(formatted, "(?<=[^-Ee])" + seperator);
+            var numStyle = System.Globalization.NumberStyles.Float;
 
             if (splits.Length != 4)
                 throw new System.Exception("Unexpected number of entities.");

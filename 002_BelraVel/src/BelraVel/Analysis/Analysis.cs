@@ -287,7 +287,11 @@ namespace BelraVel.Analysis
     }
 
     private void UpdatePreferencials(IList<Point> result, Dictionary<uint, Dictionary<uint, double>> preferentialPathCosts, double ratio) {
-      // result does not hold the start point, so the edge leaving the start keeps its cost.
+      // result does not hold the start point, so the edge leaving the start keeps its cost. An
+      // empty path, where start and end are one node, has no edge to make dearer.
+      if (result.Count == 0) {
+        return;
+      }
       uint currentId = GetId((uint)result[0].X, (uint)result[0].Y);
       for (int i = 1; i < result.Count; i++) {
         uint nextId = GetId((uint)result[i].X, (uint)result[i].Y);

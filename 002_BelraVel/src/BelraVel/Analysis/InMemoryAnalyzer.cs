@@ -83,17 +83,21 @@ namespace BelraVel.Analysis
                 index--;
             }
             // The walk stops one step before the first match, or at -1; this steps forward again.
-            // If srcId is absent the index stays negative and the read below throws.
+            // If srcId is absent the walk below ends at once.
             if (index < 0 || arrayOfCosts[index].Src != srcId)
             {
                 index++;
             }
             // Walks the records of srcId on to the one that leads to dscId.
-            while (arrayOfCosts[index].Dst != dscId)
+            while (index >= 0 && index < this.ElementCount && arrayOfCosts[index].Src == srcId)
             {
+                if (arrayOfCosts[index].Dst == dscId)
+                {
+                    return arrayOfCosts[index].Cost;
+                }
                 index++;
             }
-            return arrayOfCosts[index].Cost;
+            throw new Exception(MultiLang.ml.ml_string(25, "Boyle bir kayıt yok: src : ") + srcId + " dsc : " + dscId);
         }
 
         protected override IEnumerable<CostRecord> GetRecordsWithSrcId(uint srcId)

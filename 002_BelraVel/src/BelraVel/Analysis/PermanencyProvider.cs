@@ -58,10 +58,9 @@ namespace BelraVel.Analysis
                 // create a new table
                 result = db.NewTable(TableName, string.Empty).Clone<ISylarelTable>();
                 result.Columns.Add(result.NewColumn(IdColumnName, SylarelDataType.Integer32));
-                // Node ids are stored as Float, so ids too large to be held exactly by a float
-                // would lose precision when written.
-                result.Columns.Add(result.NewColumn(SrcColumnName, SylarelDataType.Float));
-                result.Columns.Add(result.NewColumn(DstColumnName, SylarelDataType.Float));
+                // Node ids are stored as Double, which holds every uint id exactly.
+                result.Columns.Add(result.NewColumn(SrcColumnName, SylarelDataType.Double));
+                result.Columns.Add(result.NewColumn(DstColumnName, SylarelDataType.Double));
                 result.Columns.Add(result.NewColumn(CostColumnName, SylarelDataType.Double));
                 result.Create();
 

@@ -47,6 +47,8 @@ namespace BelraVel.Com
                 // is rejected.
                 if (points.Length < 3)
                 {
+                    graphics.Dispose();
+                    bmp.Dispose();
                     throw new Exception(MultiLang.ml.ml_string(53, "Sınır alanı geçersiz"));
                 }
 

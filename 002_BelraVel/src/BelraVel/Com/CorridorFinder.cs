@@ -90,6 +90,7 @@ namespace BelraVel.Com
             // Only the bounding limits of the border are used; grid indices are offsets from its
             // lower-left corner.
             WorldType border = borderEx.P.GetLimits();
+            SylarelApplication.Current.Sylarel.DisposePoly(borderEx.P);
 
             // Same step formula as FindRoute, so grid indices here and there map to identical
             // coordinates.
@@ -180,6 +181,7 @@ namespace BelraVel.Com
                         {
                             // Escape abandons building; null makes the caller return an empty
                             // result. The finally block still closes the progress bar.
+                            analyzer.Dispose();
                             return null;
                         }
                     }
@@ -405,8 +407,12 @@ namespace BelraVel.Com
                 foreach(IList<Point> lst in analyzer.GetKShortestPath(startX, startY, endX, endY, parameters.AlternativeCount, parameters.VariationRatio))
                 {
                     // An empty path ends the search with null, unlike the empty collection of
-                    // other early returns.
-                    if (lst.Count == 0)  return null; // çözümlenemediyse null dön
+                    // other early returns; routes already collected are discarded.
+                    if (lst.Count == 0)
+                    {
+                        result.DestroyAllObjects();
+                        return null; // çözümlenemediyse null dön
+                    }
 
                     SylarelObject result_obj = SylarelApplication.Current.Sylarel.NewObject(Cases.PolyCase);
                     PPLineType resultPoly = SylarelApplication.Current.Sylarel.NewPoly();

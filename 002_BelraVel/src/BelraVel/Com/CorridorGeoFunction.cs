@@ -141,6 +141,8 @@ namespace BelraVel.Com
             for (int i = 0; i < coordCount; i++)
             {             
                 Coor3D startCoor = new Coor3D(poly[i].C.X, poly[i].C.Y, poly[i].Z);
+                // Index of the last route vertex of a special piece that starts at this vertex.
+                int pieceEnd = i;
                 //start and end points of a special item
                 if( i < coordCount - 1 )
                 {
@@ -170,17 +172,13 @@ namespace BelraVel.Com
                             {
                                 // Thicknes holds the piece's unit cost, so a 250 long piece with
                                 // Thicknes 4 adds 1000.
-                                double val = dummyObj.Thicknes * Sylarel.Topology.Geometries.Geometry.FromPolyLine(dummyPoly).Length;
+                                double val = dummyObj.Thicknes * (isGeoGraphic ? CorridorUtil.Instance.CalculateGeographicLength(dummyPoly) : Sylarel.Topology.Geometries.Geometry.FromPolyLine(dummyPoly).Length);
                                 retVal.Add( new CostValue(Statics.GetNameOf((Util.RoadTag)dummyObj.PLine.PBS), 100, val) );
-                                // Skips the route vertices covered by the piece; this assumes the
-                                // route repeats the piece's vertices one for one. The loop
-                                // increment then moves past the piece's last vertex.
-                                i += dummyPoly.Num - 1;
-                                lastCoord = poly[i].C;
-                                // Restarts slope sampling from the piece's end so the next segment
-                                // is measured from there, and the piece's end stands for this vertex.
-                                lastZ = CorridorUtil.Instance.calcZOf(lastCoord, _zetGeoFunction, this.constHeightItems, out special);
-                                startCoor = new Coor3D(lastCoord.X, lastCoord.Y, poly[i].Z);
+                                // The route vertices covered by the piece are skipped once the
+                                // segment up to its start is priced below; this assumes the route
+                                // repeats the piece's vertices one for one.
+                                pieceEnd = i + dummyPoly.Num - 1;
+                                break;
                             }
                         }
                     }
@@ -258,10 +256,20 @@ namespace BelraVel.Com
                 // The vertex becomes the new start even when pieces before it were skipped.
                 lastCoord = endCoor3D;
                 lastZ = endZ;
+                if (pieceEnd > i)
+                {
+                    // The loop increment then moves past the piece's last vertex.
+                    i = pieceEnd;
+                    lastCoord = poly[i].C;
+                    // Restarts slope sampling from the piece's end so the next segment is measured
+                    // from there.
+                    lastZ = CorridorUtil.Instance.calcZOf(lastCoord, _zetGeoFunction, this.constHeightItems, out special);
+                }
             }
 
-            // With no accepted piece Length stays zero and this division gives NaN.
-            retVal.AvgSlope /= retVal.Length;           
+            // With no accepted piece Length stays zero and the average slope stays zero.
+            if (retVal.Length > 0)
+                retVal.AvgSlope /= retVal.Length;           
             return retVal;
         }
 
@@ -430,7 +438,7 @@ namespace BelraVel.Com
                     int endKey = CorridorUtil.Instance.BuildKeyOf(end);
 
                     // Both ends must be end points of special pieces; a shared piece index means
-                    // the segment runs along an existing road.
+                    // the segment runs along an existing road. Otherwise it is priced below.
                     if (this.specialCoordinates.ContainsKeys(startKey, endKey))
                     {
                         //if there is a common index in the two lists, a special poriion lies between
@@ -448,7 +456,6 @@ namespace BelraVel.Com
                             return segmentLength * tm;
                         }
                     }
-                    else
                     {
                         // Returns -1 when any component rejects its value, marking the segment as
                         // unusable.
@@ -488,11 +495,12 @@ namespace BelraVel.Com
                                 return cost * segmentLength;
                             }
                         }
+                        // An ineligible end point makes the segment unusable too.
+                        return -1;
                     }
                 }
             }
-            // Also returned when a special pair shares no piece, so such a segment is priced as
-            // zero.
+            // Returned for a zero-length segment, or when no slope values are given.
             return 0;
         }
 

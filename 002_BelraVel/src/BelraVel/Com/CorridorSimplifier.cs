@@ -95,7 +95,9 @@ namespace BelraVel.Com
                             // birden fazla nokta Special olarak belirlenmiş ise
                             // artık bunu çizgi olarak çizmemiz gerekiyor..
                             // regresyonu result'a ekliyoruz...
-                            ISylarelLineString realLine = new GisLibLineString(regressor.GetResult().GetCoordinates());
+                            // A route that starts with the run has no part before it; the
+                            // concator skips the null.
+                            ISylarelLineString realLine = regressor.Count > 0 ? new GisLibLineString(regressor.GetResult().GetCoordinates()) : null;
                             // Straightened part before a special run is added first, keeping route
                             // order.
                             resultConcator.Add(realLine, false);
@@ -117,8 +119,8 @@ namespace BelraVel.Com
                 regressor.Add(specialsTmpRes[0]);
             }
 
-            // At least two points are needed to form a line.
-            if (regressor.Count > 1)
+            // A single point left after a special run still ends the route there.
+            if (regressor.Count > 0)
             {
                 LineString result = regressor.GetResult();
                 resultConcator.Add(new GisLibLineString(result.GetCoordinates()), false);

@@ -21,8 +21,8 @@ namespace BelraVel.Cost
         #region Private Fields
 
         /// <summary>
-        /// Always eight zeros; the eight direction cost properties are not copied into it, so every
-        /// tag currently normalises to 0.
+        /// The eight direction costs in the order of the Direction tags, filled from the cost
+        /// properties when a tag is normalised.
         /// </summary>
         double[] directionCosts;
 
@@ -144,6 +144,7 @@ namespace BelraVel.Cost
         {
             // The tag is rounded to an integer and must lie in 0..7, or the index throws.
             int tag = Convert.ToInt32(val, Statics.UsCulture);
+            directionCosts = new[] { NorthCost, NorthWestCost, WestCost, SouthWestCost, SouthCost, SouthEastCost, EastCost, NorthEastCost };
             return directionCosts[tag];
         }
         #endregion

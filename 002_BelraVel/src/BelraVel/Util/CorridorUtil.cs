@@ -58,7 +58,7 @@ namespace BelraVel.Util
         public string ConvertToString(Coor3D coord)
         {
             // Y is written first, then X, then Z.
-            return string.Format("{1},{0},{2}", coord.C.Y, coord.C.X, coord.Z);
+            return string.Format("{0},{1},{2}", coord.C.Y, coord.C.X, coord.Z);
         }
         /// <summary>
         /// Calculate z value of the specified geographical location. First looks for constant height layers and then looks for parameterized terrain.
@@ -161,8 +161,9 @@ namespace BelraVel.Util
         public double CalculateGeographicLength(Coor start, Coor end)
         {
             double dy = Math.Abs(start.Y - end.Y);
-            double dx = Math.Abs(start.X - end.X);
-            // Nearly axis-aligned steps skip the square root. Both axes use the same
+            // A degree of longitude shrinks with the cosine of the latitude.
+            double dx = Math.Abs(start.X - end.X) * Math.Cos((start.Y + end.Y) / 2 * Math.PI / 180);
+            // Nearly axis-aligned steps skip the square root. Both axes then use the same
             // degree-to-metre factor.
             if (dy <= 0.00001)
             {

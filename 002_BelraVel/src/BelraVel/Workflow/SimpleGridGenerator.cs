@@ -561,9 +561,11 @@ namespace BelraVel.Workflow
                             if (double.TryParse(_constObj.O.Point.PName, System.Globalization.NumberStyles.Float,
                                 Statics.UsCulture, out constValue))
                             {
+                                SylarelApplication.Current.Sylarel.DisposePoly(_constObj.P);
                                 return constValue;
                             }
 
+                            SylarelApplication.Current.Sylarel.DisposePoly(_constObj.P);
                             throw new Exception(MultiLang.ml.ml_string(83, "Sabit kot alanının ismi sayısal bir değer değil."));
                         }
                     }

@@ -77,6 +77,10 @@ namespace BelraVel.Util.Cache
             {
                 int itemCode = ItemKey.GetHashCode();
 
+                // The same object again under its key stays as it is, not disposed.
+                object held;
+                if (values.TryGetValue(itemCode, out held) && held == RegObject)
+                    return itemCode;
                 RemoveInternal(itemCode);
                 values.Add(itemCode, RegObject);
 

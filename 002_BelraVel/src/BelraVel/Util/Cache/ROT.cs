@@ -77,6 +77,11 @@ namespace BelraVel.Util.Cache
             catch
             {
             }
+            finally
+            {
+                while (Marshal.ReleaseComObject(iMonikerObject) > 0) ;
+                while (Marshal.ReleaseComObject(rot) > 0) ;
+            }
 
             return iUnknownForObject; //this is object returned from ROT
         }
