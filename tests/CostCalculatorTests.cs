@@ -42,6 +42,9 @@ namespace NcKoridor.Tests
             result = crossing.Run(crossing.Cost);
             Assert.False(result.Success);
             Assert.Equal("Kullanılan geometri(ler) verilen kriterlere uygun değil. Sonuç üretilmeyecek.", result.Message);
+
+            var inside = World(Corridor.Line(450, 450, 500, 520, 550, 450));
+            Assert.Equal(Statics.ImproperGeometryMessage, inside.Run(inside.Cost).Message);
         }
 
         [Fact]

@@ -71,6 +71,12 @@ namespace NcKoridor.Tests
             var surfaces = Enumerable.Range(0, filter.ComponentCount).Select(filter.GetComponent).OfType<GeoFuncCostComponent>().ToList();
             Assert.Single(surfaces);
             Assert.Same(costSurface, surfaces[0].CostGeoFunction);
+
+            // Once the cost surface is unlinked its criterion goes too.
+            c.Input(c.Prepare, Corridor.CostSurface, null);
+            Assert.True(c.Run(c.Prepare).Success);
+            filter = ((IDorneVoAnalysisParameters)c.Prepare.Output.Data).FilterCarrier.Filter;
+            Assert.Empty(Enumerable.Range(0, filter.ComponentCount).Select(filter.GetComponent).OfType<GeoFuncCostComponent>());
         }
 
         [Fact]

@@ -122,6 +122,9 @@ namespace NCKoridor.Forms
                     lbl_Warning.Text = String.Empty;
                     b_Normalize.Visible = false;
                     Footer[Sylarel.Windows.Forms.FormFooterPanel.ButtonType.OK].Enabled = true;
+                    // The weights are right, but a row whose range is wrong still holds OK back.
+                    for (int i = 0; i < dgv_CostComponents.RowCount && lbl_Warning.Text == String.Empty; i++)
+                        dgv_CostComponents_CellValueChanged(sender, new DataGridViewCellEventArgs(dgv_CostComponents.Columns["MinValue"].Index, i));
                 }
 
                 // The total row is kept as the last row, so it is replaced rather than edited in
@@ -151,20 +154,22 @@ namespace NCKoridor.Forms
                     else if (normMin < maxValue || normMax > minValue)
                     {
                         // Normalization limits must enclose the value range, e.g. min 0, max 30
-                        // needs normMin <= 0 and normMax >= 30.
-                        if (normMin > minValue || normMax < maxValue)
+                        // needs normMin <= 0 and normMax >= 30; limits entered the wrong way
+                        // round never do.
+                        if (normMin > minValue || normMax < maxValue || normMin < normMax)
                         {
                             lbl_Warning.Text = MultiLang.ml.ml_string(77, "Normalizasyon değerleri minimum maksimum değerlerini kapsamalıdır.");
                             Footer[Sylarel.Windows.Forms.FormFooterPanel.ButtonType.OK].Enabled = false;
                             return;
                         }
-                        else
+                        // A valid range clears the warning only while the weights total 100.
+                        else if (Math.Abs(GetTotalWeights() - 100) <= 1e-5)
                         {
                             lbl_Warning.Text = string.Empty;
                             Footer[Sylarel.Windows.Forms.FormFooterPanel.ButtonType.OK].Enabled = true;
                         }
                     }
-                    else
+                    else if (Math.Abs(GetTotalWeights() - 100) <= 1e-5)
                     {
                         lbl_Warning.Text = string.Empty;
                         Footer[Sylarel.Windows.Forms.FormFooterPanel.ButtonType.OK].Enabled = true;
@@ -302,7 +307,9 @@ namespace NCKoridor.Forms
             //Regulariation
             double totalWeight = GetTotalWeights();
             // Scales every weight so the sum becomes 100, e.g. total 80 gives multi 1.25 and 40
-            // becomes 50. A zero total gives infinity.
+            // becomes 50. A zero total cannot be scaled, so the weights and the warning stay.
+            if (totalWeight == 0)
+                return;
             double multi = 100 / totalWeight;
             totalWeight = 0;  
             
@@ -335,9 +342,8 @@ namespace NCKoridor.Forms
       
                 for (int i = 0; i < dgv_CostComponents.RowCount; i++)
                 {
-                    // This is always true, so the total row is reached too; the loop relies on
-                    // break after the Elevation row.
-                    if (i != dgv_CostComponents.RowCount)
+                    // Skips the total row; without an Elevation row the total stays below 100.
+                    if (i != dgv_CostComponents.RowCount - 1)
                     {
                         DataGridViewRow row = dgv_CostComponents.Rows[i];
                         ICostComponent component = row.Cells["Component"].Value as ICostComponent;
@@ -357,11 +363,12 @@ namespace NCKoridor.Forms
                 }
             }
 
-            // Warnings are cleared without re-validation; the new values change the weight column
-            // and so raise CellValueChanged again.
+            // Warnings are cleared, then the new weights and the ranges are checked again as after a
+            // weight edit.
             b_Normalize.Visible = false;
             lbl_Warning.Text = String.Empty;
             Footer[Sylarel.Windows.Forms.FormFooterPanel.ButtonType.OK].Enabled = true;
+            dgv_CostComponents_CellValueChanged(sender, new DataGridViewCellEventArgs(dgv_CostComponents.Columns["ComponentWeight"].Index, 0));
         }
     }
 }

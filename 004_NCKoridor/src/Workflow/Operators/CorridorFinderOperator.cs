@@ -289,7 +289,7 @@ namespace NCKoridor.Workflow.Operators
                 {
                     var colID = spatialTable.NewColumn("Id", SylarelDataType.Short);
                     spatialTable.Columns.Add(colID);
-                    // Id is the primary key column; rows are added here without setting it.
+                    // Id is the primary key column; rows are numbered from 1 as they are added.
                     spatialTable.Indexes.Add(spatialTable.Indexes.NewIndex<PrimaryIndex>(new string[] { "Id" }));
 
 
@@ -353,6 +353,7 @@ namespace NCKoridor.Workflow.Operators
                                             row.SetValue(colLength, corridorCost.Length);
                                             row.SetValue(colAvgSlope, corridorCost.AvgSlope);
                                             row.SetValue(colLine, geometry);
+                                            row.SetValue(colID, spatialTable.Rows.Count + 1);
 
                                             spatialTable.Rows.Add((DataRow)row);
                                         }
@@ -421,6 +422,7 @@ namespace NCKoridor.Workflow.Operators
                                         row.SetValue(colLength, corridorCost.Length);
                                         row.SetValue(colAvgSlope, corridorCost.AvgSlope);
                                         row.SetValue(colLine, geometry);
+                                        row.SetValue(colID, spatialTable.Rows.Count + 1);
 
                                         spatialTable.Rows.Add((DataRow)row);
                                     }
@@ -458,6 +460,7 @@ namespace NCKoridor.Workflow.Operators
                                     row.SetValue(colLength, corridorCost.Length);
                                     row.SetValue(colAvgSlope, corridorCost.AvgSlope);
                                     row.SetValue(colLine, geometry);
+                                    row.SetValue(colID, spatialTable.Rows.Count + 1);
 
                                     spatialTable.Rows.Add((DataRow)row);
                                 }
@@ -549,10 +552,12 @@ namespace NCKoridor.Workflow.Operators
                                                     corridorParams.ConstHeightItems);
 
 
-                    // One empty leg breaks the chain, so the output is cleared and the whole run
-                    // gives no result.
+                    // One empty leg breaks the chain, so the output is cleared, the legs found so
+                    // far are released and the whole run gives no result.
                     if (resultingSetList[i - 1] == null || resultingSetList[i - 1].NumElem == 0)
                     {
+                        for (int leg = 0; leg < i - 1; leg++)
+                            resultingSetList[leg].DestroyAllObjects();
                         Output.Data = null;
                         return null;
                     }
@@ -580,9 +585,9 @@ namespace NCKoridor.Workflow.Operators
         /// </summary>
         private Sylarel.Interop.NcApi.ISylarelObjectCollection CombineResult(Sylarel.Interop.NcApi.ISylarelObjectCollection[] resultingSet)
         {
-            // The first leg's alternative count sets how many joined routes are built, and each
-            // later leg is read by the same indices.
-            int objCount = resultingSet[0].NumElem;
+            // The leg with the fewest alternatives sets how many joined routes are built, and
+            // every leg is read by the same indices.
+            int objCount = resultingSet.Min(set => set.NumElem);
             var arrPolys = new List<Coor>[objCount];
             var arrObjNames = new double[objCount];
 

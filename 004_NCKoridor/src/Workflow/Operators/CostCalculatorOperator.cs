@@ -103,6 +103,7 @@ namespace NCKoridor.Workflow.Operators
                     {
                         SylarelApplication.Current.DisposePoly(polyObj.P);
                         SylarelApplication.Current.DisposePoly(boundaryObj.P);
+                        polyCollection.DestroyAllObjects();
                         ret.Success = false;
                         ret.Message = Statics.ImproperGeometryMessage;
                         return ret;
@@ -176,7 +177,8 @@ namespace NCKoridor.Workflow.Operators
                             // buffer.
                             row.SetValue(polyCol, bufferedGeo);
 
-                            // The Id primary-key column is never set on the row.
+                            // The rows are numbered from 1 in the Id primary-key column.
+                            row.SetValue(col, outTable.Rows.Count + 1);
                             outTable.Rows.Add(row);
                             NullTable = false;
                         }
@@ -204,6 +206,7 @@ namespace NCKoridor.Workflow.Operators
                 {
                     corridorParameter.AraziModeli.Done();
                 }
+                polyCollection.DestroyAllObjects();
             }
 
             return ret;
@@ -276,9 +279,9 @@ namespace NCKoridor.Workflow.Operators
             for (int i = 0; i < probitiedCollection.NumElem; i++)
             {
                 probitiedCollection.Get(i, ref proObj);
-                // Only a crossing with a prohibited zone makes the line invalid. A line lying
-                // fully inside a zone or only touching it does not cross it and passes this check.
-                if (proObj.P.ToGeometry().Crosses(polyGeo))
+                // A line crossing a prohibited zone or lying inside it is invalid; one only touching
+                // it passes this check.
+                if (proObj.P.ToGeometry().Crosses(polyGeo) || proObj.P.ToGeometry().Contains(polyGeo))
                 {
                     SylarelApplication.Current.DisposePoly(proObj.P);
                     return false;

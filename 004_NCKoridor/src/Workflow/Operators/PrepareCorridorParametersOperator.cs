@@ -178,6 +178,7 @@ namespace NCKoridor.Workflow.Operators
                 var xmlData = _filterCarrier.Filter.SaveToXML();
                 Variables.GetNamedVariable(VAR_NAME_CRITERIAS).Value = xmlData;
             }
+            criterForm.Dispose();
         }
 
         private GeoFuncCostComponent GetOtherCostComponent()
@@ -250,6 +251,12 @@ namespace NCKoridor.Workflow.Operators
             if (costComp != null)
             {
                 costComp.CostGeoFunction = otherFunc;
+            }
+
+            // As in the dialog, the criterion leaves the filter with its cost surface.
+            if (otherFunc == null && costComp != null)
+            {
+                _filterCarrier.Filter.RemoveComponent(costComp);
             }
 
             if (otherFunc != null && costComp == null)
