@@ -281,7 +281,8 @@ namespace NCKoridor.Workflow.Operators
                 probitiedCollection.Get(i, ref proObj);
                 // A line crossing a prohibited zone or lying inside it is invalid; one only touching
                 // it passes this check.
-                if (proObj.P.ToGeometry().Crosses(polyGeo) || proObj.P.ToGeometry().Contains(polyGeo))
+                Geometry proGeo = proObj.P.ToGeometry();
+                if (proGeo.Crosses(polyGeo) || proGeo.Contains(polyGeo))
                 {
                     SylarelApplication.Current.DisposePoly(proObj.P);
                     return false;
