@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 
 #pragma warning disable 1591
 

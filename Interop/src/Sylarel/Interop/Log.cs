@@ -1,10 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Diagnostics.SymbolStore;
-using System.Diagnostics.CodeAnalysis;
-using System.CodeDom.Compiler;
-using System.Windows.Forms;
-using System.Security.Permissions;
 
 namespace Sylarel.Interop
 {
@@ -53,9 +48,9 @@ namespace Sylarel.Interop
 		{
 			// With -debug on the host command line the full stack trace is logged, otherwise only
 			// the message.
-			var d = System.Environment.CommandLine.IndexOf("-debug", StringComparison.OrdinalIgnoreCase) > -1;
+			var debug = System.Environment.CommandLine.IndexOf("-debug", StringComparison.OrdinalIgnoreCase) > -1;
 			e = e.GetBaseException() ?? e;
-            WriteEntry(d ? e.ToString() : e.Message, EventLogEntryType.Error);
+            WriteEntry(debug ? e.ToString() : e.Message, EventLogEntryType.Error);
 		}
 
 		public static void WriteEntry(string message, EventLogEntryType type)

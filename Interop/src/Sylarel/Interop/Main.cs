@@ -9,7 +9,7 @@ namespace Sylarel.Interop
 		/// <summary>
 		/// Signature must match what the host calls after load; strings arrive as ANSI pointers.
 		/// </summary>
-		private delegate bool ModuleInitializeHandler(IntPtr userName, IntPtr version, IntPtr language, IntPtr modulInfo, IntPtr dllPath, IntPtr p3);
+		private delegate bool ModuleInitializeHandler(IntPtr userName, IntPtr version, IntPtr language, IntPtr moduleInfo, IntPtr dllPath, IntPtr appHandle);
 
 		private delegate bool ModuleCloseHandler(IntPtr p1, IntPtr p2, IntPtr p3);
 
@@ -35,12 +35,12 @@ namespace Sylarel.Interop
 			try
 			{
 				SylarelPtr = sylarelPtr;
-				var p = typeof(Main).Assembly.Location;
-				ModuleName = System.IO.Path.GetFileNameWithoutExtension(p);
+				var path = typeof(Main).Assembly.Location;
+				ModuleName = Path.GetFileNameWithoutExtension(path);
 				Log.WriteEntry(ModuleName + " yükleniyor...", System.Diagnostics.EventLogEntryType.Information);
 
 				// The companion for Foo.dll is Foo.NETMODUL.DLL beside it.
-				Module = SylarelModule.Load(Path.ChangeExtension(p, ".NETMODUL.DLL"));
+				Module = SylarelModule.Load(Path.ChangeExtension(path, ".NETMODUL.DLL"));
 
 				Log.WriteEntry(ModuleName + " yüklendi.", System.Diagnostics.EventLogEntryType.Information);
 
@@ -56,7 +56,7 @@ namespace Sylarel.Interop
 				}
 				else
 				{
-					Log.NotifyError("Geçersiz modül '" + p + "'");
+					Log.NotifyError("Geçersiz modül '" + path + "'");
 				}
 			}
 			catch(Exception e)
@@ -70,7 +70,7 @@ namespace Sylarel.Interop
 		/// Values are set before Initialize so the module reads them from its init args during its
 		/// own start-up.
 		/// </summary>
-		private static bool OnInit(IntPtr userName, IntPtr version, IntPtr language, IntPtr modulInfo, IntPtr dllPath, IntPtr p3)
+		private static bool OnInit(IntPtr userName, IntPtr version, IntPtr language, IntPtr moduleInfo, IntPtr dllPath, IntPtr appHandle)
 		{
 			try
 			{
@@ -78,9 +78,9 @@ namespace Sylarel.Interop
 				Module.SetVersion(Marshal.PtrToStringAnsi(version));
 				Module.SetLanguage(Marshal.PtrToStringAnsi(language));
 				Module.SetDllPath(Marshal.PtrToStringAnsi(dllPath));
-				Module.SetAppHandle(p3);
+				Module.SetAppHandle(appHandle);
 				// SylarelPtr is the host's COM object, wrapped here as a runtime-callable object.
-				return Module.Initialize(Marshal.GetObjectForIUnknown(SylarelPtr), modulInfo);
+				return Module.Initialize(Marshal.GetObjectForIUnknown(SylarelPtr), moduleInfo);
 			}
 			catch(Exception e)
 			{

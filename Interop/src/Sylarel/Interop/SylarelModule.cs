@@ -33,10 +33,10 @@ namespace Sylarel.Interop
 
 			foreach (var item in _ModuleBaseType.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic))
 			{
-				if (item.ReturnType == typeof(System.Boolean))
+				if (item.ReturnType == typeof(bool))
 				{
-					var a = item.GetParameters();
-					if (a.Length == 1 && a[0].ParameterType.Name.Equals("ISylarel"))
+					var parameters = item.GetParameters();
+					if (parameters.Length == 1 && parameters[0].ParameterType.Name.Equals("ISylarel"))
 					{
 						initHandler = item;
 						break;
@@ -48,12 +48,12 @@ namespace Sylarel.Interop
 			{
 				if ((bool)initHandler.Invoke(_ModuleInstance, new[] { sylarel }))
 				{
-					var moduleInfoPropeprty = _InitArgsType.GetProperty("ModuleInfo");
+					var moduleInfoProperty = _InitArgsType.GetProperty("ModuleInfo");
 
-					if (moduleInfoPropeprty == null)
+					if (moduleInfoProperty == null)
 						Log.NotifyError("Modüle ait bilgi yapısına erişilemedi.");
 
-					var miObject = moduleInfoPropeprty.GetValue(_InitArgs, null);
+					var miObject = moduleInfoProperty.GetValue(_InitArgs, null);
 
 					if (miObject != null)
 					{
@@ -142,28 +142,28 @@ namespace Sylarel.Interop
 			{
 				try
 				{
-					var t = domain.GetAssemblies().FirstOrDefault(a => a.FullName.Equals(e.Name));
-					if (t == null)
+					var assembly = domain.GetAssemblies().FirstOrDefault(a => a.FullName.Equals(e.Name));
+					if (assembly == null)
 					{
 						if ((e.Name ?? "").Contains(", "))
 						{
-							var n = e.Name.Substring(0, e.Name.IndexOf(',')) + ".dll";
+							var fileName = e.Name.Substring(0, e.Name.IndexOf(',')) + ".dll";
 							if (
-								!n.EndsWith("resources.dll", StringComparison.InvariantCultureIgnoreCase) &&
-								!n.EndsWith("xmlserializers.dll", StringComparison.InvariantCultureIgnoreCase))
+								!fileName.EndsWith("resources.dll", StringComparison.InvariantCultureIgnoreCase) &&
+								!fileName.EndsWith("xmlserializers.dll", StringComparison.InvariantCultureIgnoreCase))
 							{
-								var p = Directory.GetFiles(
+								var path = Directory.GetFiles(
 									Path.Combine(Application.StartupPath, @"TOOLS\UTILS\NETTOOLS"),
-									n, SearchOption.AllDirectories).FirstOrDefault();
-								if ((t = LoadAssembly(p)) != null)
-									Log.WriteEntry("The dependency '" + n + "' has been loaded by modul loader.", System.Diagnostics.EventLogEntryType.Information);
+									fileName, SearchOption.AllDirectories).FirstOrDefault();
+								if ((assembly = LoadAssembly(path)) != null)
+									Log.WriteEntry("The dependency '" + fileName + "' has been loaded by modul loader.", System.Diagnostics.EventLogEntryType.Information);
 								else
-									Log.WriteEntry("The dependency '" + n + "' cannot be found.", System.Diagnostics.EventLogEntryType.Warning);
+									Log.WriteEntry("The dependency '" + fileName + "' cannot be found.", System.Diagnostics.EventLogEntryType.Warning);
 							}
 						}
 					}
 					// Returns the assembly already in the domain, or the one just loaded here.
-					return t;
+					return assembly;
 				}
 				catch (Exception x)
 				{
