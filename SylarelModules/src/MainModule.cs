@@ -5,7 +5,6 @@ using Sylarel.Interop.NcApi;
 using NCKoridor.Util;
 using NCKoridor.Workflow;
 using Sylarel.Workflow;
-using System.Windows.Forms;
 using System.Reflection;
 
 [assembly: SylarelModule(typeof(Sylarel.Modules.MainModule))]
