@@ -11,7 +11,6 @@ using Sylarel.Data;
 using Sylarel.Topology.Geometries;
 using BelraVel.Com;
 using BelraVel.Util;
-using System.Data;
 
 namespace NCKoridor.Workflow.Operators
 {
@@ -98,7 +97,7 @@ namespace NCKoridor.Workflow.Operators
 
 
             // The trackbar value is later mapped to a variation ratio of 1 + value * 0.1.
-            var varPointVisitType = SylarelWorkflowFactory._Create_ISylarelVariable_TrackBar(
+            var varUniquenessOfAlternatives = SylarelWorkflowFactory._Create_ISylarelVariable_TrackBar(
                 MultiLang.ml.ml_string(34, "Alternatiflerin Benzersizliği"),
                 "",
                 1,
@@ -108,8 +107,8 @@ namespace NCKoridor.Workflow.Operators
                 3,
                 1);
 
-            varPointVisitType.SetName(VAR_NAME_UNIQUENESS_OF_ALTERNATIVES);
-            Variables.Add(varPointVisitType);
+            varUniquenessOfAlternatives.SetName(VAR_NAME_UNIQUENESS_OF_ALTERNATIVES);
+            Variables.Add(varUniquenessOfAlternatives);
 
             var varFavorSpecials = SylarelWorkflowFactory._Create_ISylarelVariable_Boolean(
                                 MultiLang.ml.ml_string(103, "Özel Yapılardan Geçiş Öncelikli Olsun"),
@@ -213,7 +212,7 @@ namespace NCKoridor.Workflow.Operators
             }
 
 
-            int alternativeCount = (int)((ISylarelVariable)Variables.GetNamedVariable(VAR_NAME_ALTERNATIVE_COUNT)).Value;
+            int alternativeCount = (int)Variables.GetNamedVariable(VAR_NAME_ALTERNATIVE_COUNT).Value;
 
             // A zero or negative count is treated as one alternative, so the uint cast below never
             // sees a negative value.
@@ -224,8 +223,8 @@ namespace NCKoridor.Workflow.Operators
 
             corridorParams.FilterCarrier.Filter.AlternativeCount = (uint)alternativeCount;
             // Maps the trackbar value to a ratio, e.g. 3 gives 1 + 3 * 0.1 = 1.3.
-            corridorParams.FilterCarrier.Filter.UniquenessOfAlternatives = 1.0d + Convert.ToInt32(((ISylarelVariable)Variables.GetNamedVariable(VAR_NAME_UNIQUENESS_OF_ALTERNATIVES)).Value) * 0.1d; ;
-            corridorParams.FilterCarrier.Filter.FavorSpecials = Convert.ToBoolean(((ISylarelVariable)Variables.GetNamedVariable(VAR_NAME_FAVOR_SPECIALS)).Value);
+            corridorParams.FilterCarrier.Filter.UniquenessOfAlternatives = 1.0d + Convert.ToInt32(Variables.GetNamedVariable(VAR_NAME_UNIQUENESS_OF_ALTERNATIVES).Value) * 0.1d;
+            corridorParams.FilterCarrier.Filter.FavorSpecials = Convert.ToBoolean(Variables.GetNamedVariable(VAR_NAME_FAVOR_SPECIALS).Value);
 
             // Also sets _A_And_B_Point_Is_Line, so this call must come before the mode branch
             // below.
@@ -252,8 +251,8 @@ namespace NCKoridor.Workflow.Operators
                 // corridor function is built and before any route is sampled.
                 if (corridorParams.AraziModeli != null)
                 {
-                    double pixelSizeX, pixelSizeY;
-                    corridorParams.AraziModeli.Init(out pixelSizeX, out pixelSizeY);
+                    double min, max;
+                    corridorParams.AraziModeli.Init(out min, out max);
                 }
 
 
@@ -263,8 +262,8 @@ namespace NCKoridor.Workflow.Operators
                 geoFuncComp = GetGeoFunctionCostComponent(corridorParams.FilterCarrier.Filter);
                 if (geoFuncComp != null && geoFuncComp.CostGeoFunction != null)
                 {
-                    double pixelSizeX, pixelSizeY;
-                    geoFuncComp.CostGeoFunction.Init(out pixelSizeX, out pixelSizeY);
+                    double min, max;
+                    geoFuncComp.CostGeoFunction.Init(out min, out max);
                 }
 
 
@@ -326,27 +325,27 @@ namespace NCKoridor.Workflow.Operators
                         {
                             for (int i = 0; i < startEndPoints.Count; i += 2)
                             {
-                                var tmp = new List<Coor>();
-                                tmp.Add(startEndPoints[i]);
-                                tmp.Add(startEndPoints[i + 1]);
-                                var objCollection = Execute(tmp, corridorGeoFunction, corridorParams);
+                                var pair = new List<Coor>();
+                                pair.Add(startEndPoints[i]);
+                                pair.Add(startEndPoints[i + 1]);
+                                var objCollection = Execute(pair, corridorGeoFunction, corridorParams);
                                 if (objCollection != null && objCollection.NumElem > 0)
                                 {
                                     for (int r = 0; r < objCollection.NumElem; r++)
                                     {
-                                        var resultingSet = new SylarelObjectEx();
-                                        objCollection.Get(r, ref resultingSet);
+                                        var objEx = new SylarelObjectEx();
+                                        objCollection.Get(r, ref objEx);
 
                                         // Cost figures are computed again from the returned
                                         // geometry, using geographic measure when the map's
                                         // coordinate mapper is geographic.
-                                        var corridorCost = corridorGeoFunction.Calculate(resultingSet.P, (bool)Sylarel.Interop.SylarelApplication.Current.Sylarel.ObjectDraw.CoorMapper.IsGeo);
+                                        var corridorCost = corridorGeoFunction.Calculate(objEx.P, Sylarel.Interop.SylarelApplication.Current.Sylarel.ObjectDraw.CoorMapper.IsGeo);
 
                                         // Alternatives the corridor function cannot measure are
                                         // skipped instead of writing an empty row.
                                         if (corridorCost != null)
                                         {
-                                            Geometry geometry = resultingSet.P.ToGeometry();
+                                            Geometry geometry = objEx.P.ToGeometry();
                                             var row = spatialTable.NewRow();
                                             row.SetValue(colMaxSlope, corridorCost.MaxSlope);
                                             row.SetValue(colTotCost, corridorCost.TotalCost);
@@ -355,7 +354,7 @@ namespace NCKoridor.Workflow.Operators
                                             row.SetValue(colLine, geometry);
                                             row.SetValue(colID, spatialTable.Rows.Count + 1);
 
-                                            spatialTable.Rows.Add((DataRow)row);
+                                            spatialTable.Rows.Add(row);
                                         }
                                     }
 
@@ -372,34 +371,34 @@ namespace NCKoridor.Workflow.Operators
                             return result;
                         }
                     }
-                    else if (Convert.ToInt32(((ISylarelVariable)Variables.GetNamedVariable(VAR_NAME_MIDDLE_POINT_MODE)).Value) == (int)PointsSolutionMode.FromFirstPointToOtherPoints)
+                    else if (Convert.ToInt32(Variables.GetNamedVariable(VAR_NAME_MIDDLE_POINT_MODE).Value) == (int)PointsSolutionMode.FromFirstPointToOtherPoints)
                     {
                         // Each later point is paired with the first point. The pair is [point i,
                         // first point], so each route runs from that point to the first one.
                         for (int i = 1; i < startEndPoints.Count; i++)
                         {
-                            var tmp = new List<Coor>();
-                            tmp.Add(startEndPoints[i]);
-                            tmp.Add(startEndPoints[0]);
-                            var objCollection = Execute(tmp, corridorGeoFunction, corridorParams);
+                            var pair = new List<Coor>();
+                            pair.Add(startEndPoints[i]);
+                            pair.Add(startEndPoints[0]);
+                            var objCollection = Execute(pair, corridorGeoFunction, corridorParams);
                             // A failed pair marks the whole result as failed with its coordinates
                             // in the message, but the loop still goes on to the remaining points.
                             if (objCollection == null || objCollection.NumElem == 0)
                             {
                                 var proj = ISylarelExtensions.Projection(SylarelApplication.Current.Sylarel);
 
-                                var cor1 = tmp[0];
-                                var cor2 = tmp[1];
+                                var cor1 = pair[0];
+                                var cor2 = pair[1];
 
                                 // NP and EP give the formatted northing and easting. They are
                                 // shown as X and Y in surveying order, X being the northing.
-                                string GPY = SylarelApplication.Current.Sylarel.US.FormatCoorNP(ref proj, ref cor1);
-                                string GPX = SylarelApplication.Current.Sylarel.US.FormatCoorEP(ref proj, ref cor1);
-                                var source = $"Y: {GPX}, X: {GPY}";
+                                string northing = SylarelApplication.Current.Sylarel.US.FormatCoorNP(ref proj, ref cor1);
+                                string easting = SylarelApplication.Current.Sylarel.US.FormatCoorEP(ref proj, ref cor1);
+                                var source = $"Y: {easting}, X: {northing}";
 
-                                GPY = SylarelApplication.Current.Sylarel.US.FormatCoorNP(ref proj, ref cor2);
-                                GPX = SylarelApplication.Current.Sylarel.US.FormatCoorEP(ref proj, ref cor2);
-                                var target = $"Y: {GPX}, X: {GPY}";
+                                northing = SylarelApplication.Current.Sylarel.US.FormatCoorNP(ref proj, ref cor2);
+                                easting = SylarelApplication.Current.Sylarel.US.FormatCoorEP(ref proj, ref cor2);
+                                var target = $"Y: {easting}, X: {northing}";
 
                                 result.Success = false;
                                 result.Message = string.Format(MultiLang.ml.ml_string(114, "Başlangıç: {0} ve Hedef: {1} için sonuç bulunamadı."), source, target);
@@ -408,14 +407,14 @@ namespace NCKoridor.Workflow.Operators
                             {
                                 for (int r = 0; r < objCollection.NumElem; r++)
                                 {
-                                    var resultingSet = new SylarelObjectEx();
-                                    objCollection.Get(r, ref resultingSet);
+                                    var objEx = new SylarelObjectEx();
+                                    objCollection.Get(r, ref objEx);
 
-                                    var corridorCost = corridorGeoFunction.Calculate(resultingSet.P, (bool)Sylarel.Interop.SylarelApplication.Current.Sylarel.ObjectDraw.CoorMapper.IsGeo);
+                                    var corridorCost = corridorGeoFunction.Calculate(objEx.P, Sylarel.Interop.SylarelApplication.Current.Sylarel.ObjectDraw.CoorMapper.IsGeo);
 
                                     if (corridorCost != null)
                                     {
-                                        Geometry geometry = resultingSet.P.ToGeometry();
+                                        Geometry geometry = objEx.P.ToGeometry();
                                         var row = spatialTable.NewRow();
                                         row.SetValue(colMaxSlope, corridorCost.MaxSlope);
                                         row.SetValue(colTotCost, corridorCost.TotalCost);
@@ -424,7 +423,7 @@ namespace NCKoridor.Workflow.Operators
                                         row.SetValue(colLine, geometry);
                                         row.SetValue(colID, spatialTable.Rows.Count + 1);
 
-                                        spatialTable.Rows.Add((DataRow)row);
+                                        spatialTable.Rows.Add(row);
                                     }
                                 }
 
@@ -446,14 +445,14 @@ namespace NCKoridor.Workflow.Operators
                         {
                             for (int r = 0; r < objCollection.NumElem; r++)
                             {
-                                var resultingSet = new SylarelObjectEx();
-                                objCollection.Get(r, ref resultingSet);
+                                var objEx = new SylarelObjectEx();
+                                objCollection.Get(r, ref objEx);
 
-                                var corridorCost = corridorGeoFunction.Calculate(resultingSet.P, (bool)Sylarel.Interop.SylarelApplication.Current.Sylarel.ObjectDraw.CoorMapper.IsGeo);
+                                var corridorCost = corridorGeoFunction.Calculate(objEx.P, Sylarel.Interop.SylarelApplication.Current.Sylarel.ObjectDraw.CoorMapper.IsGeo);
 
                                 if (corridorCost != null)
                                 {
-                                    Geometry geometry = resultingSet.P.ToGeometry();
+                                    Geometry geometry = objEx.P.ToGeometry();
                                     var row = spatialTable.NewRow();
                                     row.SetValue(colMaxSlope, corridorCost.MaxSlope);
                                     row.SetValue(colTotCost, corridorCost.TotalCost);
@@ -462,7 +461,7 @@ namespace NCKoridor.Workflow.Operators
                                     row.SetValue(colLine, geometry);
                                     row.SetValue(colID, spatialTable.Rows.Count + 1);
 
-                                    spatialTable.Rows.Add((DataRow)row);
+                                    spatialTable.Rows.Add(row);
                                 }
                             }
 
@@ -472,7 +471,7 @@ namespace NCKoridor.Workflow.Operators
 
 
 
-                    ((DataTable)spatialTable).Reset();
+                    spatialTable.Reset();
                     // The table is handed over as output only after every row has been added.
                     Output.Data = spatialTable;
                 }
@@ -529,7 +528,7 @@ namespace NCKoridor.Workflow.Operators
 
 
 
-            var cFinder = new BelraVel.Com.CorridorFinder(corridorParams.FilterCarrier.Filter.Resolution);
+            var finder = new BelraVel.Com.CorridorFinder(corridorParams.FilterCarrier.Filter.Resolution);
 
             // N points give N - 1 legs; slot i - 1 holds the leg that ends at point i.
             var resultingSetList = new Sylarel.Interop.NcApi.ISylarelObjectCollection[startEndPoints.Count - 1];
@@ -541,7 +540,7 @@ namespace NCKoridor.Workflow.Operators
                 // point onward.
                 if (!startPoint.IsEmpty)
                 {
-                    resultingSetList[i - 1] = cFinder.FindRoute(startPoint,
+                    resultingSetList[i - 1] = finder.FindRoute(startPoint,
                                                     endPoint,
                                                     corParams,
                                                     corridorGeoFunction,
@@ -663,16 +662,16 @@ namespace NCKoridor.Workflow.Operators
 
             for (int r = 0; r < collection.NumElem; r++)
             {
-                var resultingSet = new SylarelObjectEx();
-                collection.Get(r, ref resultingSet);
+                var objEx = new SylarelObjectEx();
+                collection.Get(r, ref objEx);
 
                 double objNumber = 0;
                 // Objects whose name does not parse as a number are dropped from the result.
-                if (double.TryParse(resultingSet.O.ObjName, NumberStyles.Float, Statics.UsCulture, out objNumber))
+                if (double.TryParse(objEx.O.ObjName, NumberStyles.Float, Statics.UsCulture, out objNumber))
                 {
                     var crdRes = new NetworkDataStructure.CompoundResult(string.Empty, string.Empty, 0.0d, objNumber, 0.0d, 0.0d, null, null);
-                    crdRes.Geometry = resultingSet.P;
-                    crdRes.Obj = resultingSet.O;
+                    crdRes.Geometry = objEx.P;
+                    crdRes.Obj = objEx.O;
                     lstResultingResult.Add(crdRes);
                 }
             }
@@ -713,60 +712,60 @@ namespace NCKoridor.Workflow.Operators
             var points = new List<Coor>();
             _A_And_B_Point_Is_Line = false;
 
-            var SP_STARTEND_POINTS = Inputs.GetItem(INPUT_INDEX_A_AND_B_POINTS).DataCollection.GetItem(0) as ISpatialTable;
-            if (SP_STARTEND_POINTS != null)
+            var startEndTable = Inputs.GetItem(INPUT_INDEX_A_AND_B_POINTS).DataCollection.GetItem(0) as ISpatialTable;
+            if (startEndTable != null)
             {
                 // A closed table is opened first; it is always closed again at the end.
-                if (SP_STARTEND_POINTS.IsClosed)
+                if (startEndTable.IsClosed)
                 {
-                    SP_STARTEND_POINTS.Open();
+                    startEndTable.Open();
                 }
 
-                while (SP_STARTEND_POINTS.Next())
+                while (startEndTable.Next())
                 {
-                    var crrRow = SP_STARTEND_POINTS.Current;
-                    if (crrRow.Geometry != null)
+                    var row = startEndTable.Current;
+                    if (row.Geometry != null)
                     {
-                        if (crrRow.Geometry is Point)
+                        if (row.Geometry is Point)
                         {
-                            var resultingSet = new SylarelObjectEx();
-                            crrRow.Geometry.ToSylarelObject(ref resultingSet);
-                            if (!resultingSet.IsEmpty)
+                            var objEx = new SylarelObjectEx();
+                            row.Geometry.ToSylarelObject(ref objEx);
+                            if (!objEx.IsEmpty)
                             {
-                                points.Add(resultingSet.O.P1);
+                                points.Add(objEx.O.P1);
                             }
                         }
-                        else if (crrRow.Geometry is LineString)
+                        else if (row.Geometry is LineString)
                         {
                             _A_And_B_Point_Is_Line = true;
-                            var resultingSet = new SylarelObjectEx();
-                            crrRow.Geometry.ToSylarelObject(ref resultingSet);
-                            if (!resultingSet.IsEmpty)
+                            var objEx = new SylarelObjectEx();
+                            row.Geometry.ToSylarelObject(ref objEx);
+                            if (!objEx.IsEmpty)
                             {
 
 
                                 // Only the two ends of a poly matter; its inner vertices are
                                 // ignored.
-                                if (resultingSet.O.Tag == Sylarel.Interop.NMath.Cases.ArcPoly)
+                                if (objEx.O.Tag == Sylarel.Interop.NMath.Cases.ArcPoly)
                                 {
-                                    var coors = resultingSet.P.GetCoordinates();
+                                    var coors = objEx.P.GetCoordinates();
                                     if (coors != null && coors.Count() > 0)
                                     {
                                         points.Add(coors[0].C);
                                         points.Add(coors[coors.Length - 1].C);
                                     }
                                 }
-                                else if (resultingSet.O.Tag == Sylarel.Interop.NMath.Cases.Line)
+                                else if (objEx.O.Tag == Sylarel.Interop.NMath.Cases.Line)
                                 {
-                                    points.Add(resultingSet.O.P1);
-                                    points.Add(resultingSet.O.Line.P2);
+                                    points.Add(objEx.O.P1);
+                                    points.Add(objEx.O.Line.P2);
                                 }
                             }
                         }
                     }
                 }
 
-                SP_STARTEND_POINTS.Close();
+                startEndTable.Close();
             }
 
 
