@@ -82,17 +82,17 @@ namespace NCKoridor.Workflow.Operators
             trackbarResolution.SetName(VAR_NAME_RESOLUTION);
             Variables.Add(trackbarResolution);
 
-            var trackbarUnitCost = SylarelWorkflowFactory._Create_ISylarelVariable_Double(
+            var varUnitCost = SylarelWorkflowFactory._Create_ISylarelVariable_Double(
                 ml.ml_string(6, "Birim Yol Maliyeti"),
                 ml.ml_string(7, "Kriter bir alandan geçsin ya da geçmesin, her bir yolun birim maliyeti bu alanda belirtilen değeri alır."),1.0,VariableAttibutes.Relation);
-            trackbarUnitCost.SetName(VAR_NAME_UNIT_COST);
-            Variables.Add(trackbarUnitCost);
+            varUnitCost.SetName(VAR_NAME_UNIT_COST);
+            Variables.Add(varUnitCost);
 
-            var trackbarUnitCostOzelYapilar = SylarelWorkflowFactory._Create_ISylarelVariable_Double(
+            var varUnitCostOzelYapilar = SylarelWorkflowFactory._Create_ISylarelVariable_Double(
                 ml.ml_string(136, "Özel Yapılar Birim Yol Maliyeti"),
                 ml.ml_string(137, "Özel yapılar için her bir birimin maliyetini girin."), 0,VariableAttibutes.Relation);
-            trackbarUnitCostOzelYapilar.SetName(VAR_NAME_UNIT_COST_OZEL_YAPILAR);
-            Variables.Add(trackbarUnitCostOzelYapilar);
+            varUnitCostOzelYapilar.SetName(VAR_NAME_UNIT_COST_OZEL_YAPILAR);
+            Variables.Add(varUnitCostOzelYapilar);
 
             Output = SylarelWorkflowFactory._Create_ISylarelOperatorOutput(
                 CorridorDataTypes.CorridorParameters.GUID,
@@ -165,20 +165,19 @@ namespace NCKoridor.Workflow.Operators
             {
                 // Init supplies the two values the component is built from; Done is called right
                 // after, so the component must not rely on the function staying initialised.
-                func.Init(out double h,out double i);
-                var component = new GeoFuncCostComponent(h, i, func);
+                func.Init(out double min,out double max);
+                var component = new GeoFuncCostComponent(min, max, func);
                 func.Done();
                 _filterCarrier.Filter.AddComponent(component);
             }
-            CriteriaSettingsForm criterForm = new CriteriaSettingsForm(_filterCarrier);
-            if (criterForm.ShowDialog(SylarelApplication.MainWindow) == DialogResult.OK)
+            CriteriaSettingsForm criteriaForm = new CriteriaSettingsForm(_filterCarrier);
+            if (criteriaForm.ShowDialog(SylarelApplication.MainWindow) == DialogResult.OK)
             {
                 // The criteria are stored only on OK; cancelling keeps edits made to the shared
                 // filter in memory but not in the variable.
-                var xmlData = _filterCarrier.Filter.SaveToXML();
-                Variables.GetNamedVariable(VAR_NAME_CRITERIAS).Value = xmlData;
+                Variables.GetNamedVariable(VAR_NAME_CRITERIAS).Value = _filterCarrier.Filter.SaveToXML();
             }
-            criterForm.Dispose();
+            criteriaForm.Dispose();
         }
 
         private GeoFuncCostComponent GetOtherCostComponent()
@@ -198,18 +197,18 @@ namespace NCKoridor.Workflow.Operators
 
         public override bool LoadFrom(string xml)
         {
-            var retsult = base.LoadFrom(xml);
-            if (retsult)
+            var result = base.LoadFrom(xml);
+            if (result)
             {
                 try
                 {
                     // After a saved operator loads, the criteria XML in the variable is replayed
                     // into the filter; a bad XML shows an error message but the load still reports
                     // success.
-                    var val1 = Variables.GetNamedVariable(VAR_NAME_CRITERIAS).Value.ToString();
-                    if (!string.IsNullOrEmpty(val1))
+                    var criteriaXml = Variables.GetNamedVariable(VAR_NAME_CRITERIAS).Value.ToString();
+                    if (!string.IsNullOrEmpty(criteriaXml))
                     {
-                        _filterCarrier.Filter.LoadFromXML(val1);
+                        _filterCarrier.Filter.LoadFromXML(criteriaXml);
                     }
                 }
                 catch (Exception)
@@ -218,7 +217,7 @@ namespace NCKoridor.Workflow.Operators
                     sylarel?.DialogUtils.MessageEx(NC_MessageType.Error,ml.ml_string(138,"Koridor Analizi operatörü yüklenirken hata oluştu."));
                 }
             }
-            return retsult;
+            return result;
 
         }
 
@@ -236,7 +235,7 @@ namespace NCKoridor.Workflow.Operators
         public override ISylarelRunResult Run()
         {
             var result = SylarelWorkflowFactory._Create_ISylarelRunResult(true, string.Empty);
-            var aramiDataFuc = Inputs.GetItem(INPUT_INDEX_ARAZI_MODELI).DataCollection.GetItem(0) as ISylarelGeoFunction;
+            var araziModeli = Inputs.GetItem(INPUT_INDEX_ARAZI_MODELI).DataCollection.GetItem(0) as ISylarelGeoFunction;
             // Only one alternative corridor is requested from this step.
             _filterCarrier.Filter.AlternativeCount = 1;
             // The resolution track bar value, 1 by default with a range up to 8, is cast straight
@@ -263,8 +262,8 @@ namespace NCKoridor.Workflow.Operators
             {
                 // At run time the second Init value is discarded and 0 is passed instead, unlike
                 // the dialog path that passes both.
-                otherFunc.Init(out double h, out double _);
-                GeoFuncCostComponent component = new GeoFuncCostComponent(h, 0, otherFunc);
+                otherFunc.Init(out double min, out double _);
+                GeoFuncCostComponent component = new GeoFuncCostComponent(min, 0, otherFunc);
                 otherFunc.Done();
                 _filterCarrier.Filter.AddComponent(component);
             }
@@ -292,12 +291,12 @@ namespace NCKoridor.Workflow.Operators
                 // The step used here and the one inside SpecialItemsInternalRun both come from
                 // ComputeNetworkStep on the same limit extents and resolution, so snapped crossing
                 // ends fall on the same grid the filter was sized for.
-                var soclus = GetSpecialResult(limitCollection, _filterCarrier.Filter.Resolution);
-                var proh = GetProhibitedAreas();
-                var points = GetConstHeightItems();
+                var specialItems = GetSpecialResult(limitCollection, _filterCarrier.Filter.Resolution);
+                var prohibitedAreas = GetProhibitedAreas();
+                var constHeightItems = GetConstHeightItems();
 
-                Output.Data = new DorneVoAnalysisParameters(_filterCarrier, aramiDataFuc, limitCollection, soclus,
-                    proh, points);
+                Output.Data = new DorneVoAnalysisParameters(_filterCarrier, araziModeli, limitCollection, specialItems,
+                    prohibitedAreas, constHeightItems);
             }
             else
             {
@@ -424,9 +423,7 @@ namespace NCKoridor.Workflow.Operators
 
         private ISylarelObjectCollection GetConstHeightItems()
         {
-            var con = CorridorUtil.Instance;
-            var output = SylarelApplication.Current.Sylarel.NewCollection(0);
-            return output;
+            return SylarelApplication.Current.Sylarel.NewCollection(0);
         }
 
 
@@ -530,9 +527,9 @@ namespace NCKoridor.Workflow.Operators
             // Run only calls this when the border collection has at least one element; with an
             // empty collection projectLimit.P would not be filled.
             borderCollection.Get(0, ref projectLimit);
-            var extends = projectLimit.P.GetLimits();
-            var limitCll = extends.Cll;
-            var step = CorridorUtil.Instance.ComputeNetworkStep(extends, resolution);
+            var extents = projectLimit.P.GetLimits();
+            var limitCll = extents.Cll;
+            var step = CorridorUtil.Instance.ComputeNetworkStep(extents, resolution);
 
             SylarelObjectEx specialObject = new SylarelObjectEx();
             for (int i = 0; i < specials.NumElem; i++)
@@ -581,7 +578,7 @@ namespace NCKoridor.Workflow.Operators
         }
 
 
-        private class SylaRelObjComparer : IComparer<SylarelObject>
+        private class SylarelObjComparer : IComparer<SylarelObject>
         {
             public int Compare(SylarelObject x, SylarelObject y)
             {
