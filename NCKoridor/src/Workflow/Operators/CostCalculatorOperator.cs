@@ -44,9 +44,9 @@ namespace NCKoridor.Workflow.Operators
 
         public override ISylarelOperator Clone()
         {
-            CostCalculatorOperator _o = new CostCalculatorOperator();
-            SylarelOperator.CloneTo(this, _o);
-            return _o;
+            CostCalculatorOperator clone = new CostCalculatorOperator();
+            SylarelOperator.CloneTo(this, clone);
+            return clone;
         }
 
         public override void Done()
@@ -118,7 +118,7 @@ namespace NCKoridor.Workflow.Operators
                     // The terrain model is initialised before the cost model is built and is
                     // always closed by Done in the finally block, even if Calculate throws. The
                     // two out values are not used here.
-                    corridorParameter.AraziModeli.Init(out double _kk, out double _yy);
+                    corridorParameter.AraziModeli.Init(out double _, out double _);
                 }
 
                 ICorridorGeoFunction calculateModel = new CorridorGeoFunction(corridorParameter.SpecialItems, corridorParameter.ConstHeightItems, corridorParameter.BorderItems,
@@ -129,8 +129,8 @@ namespace NCKoridor.Workflow.Operators
 
                 if (outTable != null)
                 {
-                    ISylarelColumn col = outTable.NewColumn("Id", SylarelDataType.Int);
-                    outTable.Columns.Add(col);
+                    ISylarelColumn idColumn = outTable.NewColumn("Id", SylarelDataType.Int);
+                    outTable.Columns.Add(idColumn);
 
                     outTable.Indexes.Add(outTable.Indexes.NewIndex<PrimaryIndex>(new string[] { "Id" }));
 
@@ -149,7 +149,7 @@ namespace NCKoridor.Workflow.Operators
                     var polyCol = outTable.NewColumn<IGeometryColumn>("POLY", SylarelDataType.Geometry);
                     outTable.Columns.Add(polyCol);
 
-                    bool NullTable = true;
+                    bool noRowAdded = true;
                     for (int i = 0; i < polyCollection.NumElem; i++)
                     {
                         SylarelObjectEx obj = new SylarelObjectEx();
@@ -159,13 +159,13 @@ namespace NCKoridor.Workflow.Operators
                         // so results depend on whether the active drawing uses geographic
                         // coordinates.
                         var costValues = calculateModel.Calculate(obj.P,
-                            (bool)SylarelApplication.Current.Sylarel.ObjectDraw.CoorMapper.IsGeo);
+                            SylarelApplication.Current.Sylarel.ObjectDraw.CoorMapper.IsGeo);
 
                         // A null result means the line could not be costed; it gets no row, and
                         // the run still succeeds as long as at least one line produced a row.
                         if (costValues != null)
                         {
-                            Geometry bufferedGeo = obj.P.ToGeometry();
+                            Geometry lineGeometry = obj.P.ToGeometry();
 
                             var row = outTable.NewRow();
                             row.SetValue(maxSlope, costValues.MaxSlope);
@@ -175,18 +175,18 @@ namespace NCKoridor.Workflow.Operators
 
                             // The stored geometry is the input line itself, converted without any
                             // buffer.
-                            row.SetValue(polyCol, bufferedGeo);
+                            row.SetValue(polyCol, lineGeometry);
 
                             // The rows are numbered from 1 in the Id primary-key column.
-                            row.SetValue(col, outTable.Rows.Count + 1);
+                            row.SetValue(idColumn, outTable.Rows.Count + 1);
                             outTable.Rows.Add(row);
-                            NullTable = false;
+                            noRowAdded = false;
                         }
                     }
 
                     // Output data is assigned only when at least one row was added; otherwise
                     // Output keeps its previous data and the run reports failure.
-                    if (!NullTable)
+                    if (!noRowAdded)
                     {
                         // The table is reset after filling so that whoever reads the output starts
                         // from the first row.
@@ -261,10 +261,10 @@ namespace NCKoridor.Workflow.Operators
         }
 
         /// <summary>
-        /// Poly ile araziinin sınırları ve poly ile probitied alanın coverage durumu kontrol edilir. 
+        /// Poly ile araziinin sınırları ve poly ile prohibited alanın coverage durumu kontrol edilir. 
         /// eğer içerisinden çıkarsa false, uygun durumda ise true return edilir.
         /// </summary>
-        private bool CheckBoundaryAndProhibitedValidity(PPLineType poly, PPLineType boundary, ISylarelObjectCollection probitiedCollection)
+        private bool CheckBoundaryAndProhibitedValidity(PPLineType poly, PPLineType boundary, ISylarelObjectCollection prohibitedCollection)
         {
             Geometry polyGeo = poly.ToGeometry();
 
@@ -276,9 +276,9 @@ namespace NCKoridor.Workflow.Operators
             }
 
             SylarelObjectEx proObj = new SylarelObjectEx();
-            for (int i = 0; i < probitiedCollection.NumElem; i++)
+            for (int i = 0; i < prohibitedCollection.NumElem; i++)
             {
-                probitiedCollection.Get(i, ref proObj);
+                prohibitedCollection.Get(i, ref proObj);
                 // A line crossing a prohibited zone or lying inside it is invalid; one only touching
                 // it passes this check.
                 Geometry proGeo = proObj.P.ToGeometry();
