@@ -23,8 +23,7 @@ namespace NCKoridor.Forms
             InitializeComponent();
             BannerLogo = Properties.Resources.SylarelIcon_24x24;
             PrimaryText = MultiLang.ml.ml_string(37,  "Kriter Ayarları");
-            string secTex = MultiLang.ml.ml_string(123, "Bulunacak yolların sahip olması gereken eğim, yükseklik gibi özelliklerini belirleyin.");
-            SecondaryText = secTex;
+            SecondaryText = MultiLang.ml.ml_string(123, "Bulunacak yolların sahip olması gereken eğim, yükseklik gibi özelliklerini belirleyin.");
             StoreSettings = true;
 
             Footer.Buttons = Sylarel.Windows.Forms.FormFooterPanel.FooterButtons.OK_Cancel;
@@ -141,8 +140,8 @@ namespace NCKoridor.Forms
                 // warning state unchanged.
                 if (double.TryParse(row.Cells["MinValue"].Value as string, NumberStyles.Float, Statics.UsCulture, out minValue) &&
                     double.TryParse(row.Cells["MaxValue"].Value as string, NumberStyles.Float, Statics.UsCulture, out maxValue) &&
-                    double.TryParse(row.Cells["NormalizationMax"].Value as string, NumberStyles.Float, Statics.UsCulture, out normMax) &&
-                    double.TryParse(row.Cells["NormalizationMin"].Value as string, NumberStyles.Float, Statics.UsCulture, out normMin)
+                    double.TryParse(row.Cells["NormalizationMax"].Value as string, NumberStyles.Float, Statics.UsCulture, out normMin) &&
+                    double.TryParse(row.Cells["NormalizationMin"].Value as string, NumberStyles.Float, Statics.UsCulture, out normMax)
                     )
                 {
                     if (minValue >= maxValue)
@@ -151,12 +150,12 @@ namespace NCKoridor.Forms
                         Footer[Sylarel.Windows.Forms.FormFooterPanel.ButtonType.OK].Enabled = false;
                         return;
                     }
-                    else if (normMin < maxValue || normMax > minValue)
+                    else if (normMax < maxValue || normMin > minValue)
                     {
                         // Normalization limits must enclose the value range, e.g. min 0, max 30
                         // needs normMin <= 0 and normMax >= 30; limits entered the wrong way
                         // round never do.
-                        if (normMin > minValue || normMax < maxValue || normMin < normMax)
+                        if (normMax > minValue || normMin < maxValue || normMax < normMin)
                         {
                             lbl_Warning.Text = MultiLang.ml.ml_string(77, "Normalizasyon değerleri minimum maksimum değerlerini kapsamalıdır.");
                             Footer[Sylarel.Windows.Forms.FormFooterPanel.ButtonType.OK].Enabled = false;
@@ -213,17 +212,17 @@ namespace NCKoridor.Forms
                 double minValue, maxValue, normMax, normMin, weight;
                 if (double.TryParse(row.Cells["MinValue"].Value as string, NumberStyles.Float, Statics.UsCulture, out minValue) &&
                    double.TryParse(row.Cells["MaxValue"].Value as string, NumberStyles.Float, Statics.UsCulture, out maxValue) &&
-                   double.TryParse(row.Cells["NormalizationMax"].Value as string, NumberStyles.Float, Statics.UsCulture, out normMax) &&
-                   double.TryParse(row.Cells["NormalizationMin"].Value as string, NumberStyles.Float, Statics.UsCulture, out normMin) &&
+                   double.TryParse(row.Cells["NormalizationMax"].Value as string, NumberStyles.Float, Statics.UsCulture, out normMin) &&
+                   double.TryParse(row.Cells["NormalizationMin"].Value as string, NumberStyles.Float, Statics.UsCulture, out normMax) &&
                    double.TryParse(row.Cells["ComponentWeight"].Value as string, NumberStyles.Float, Statics.UsCulture, out weight)
                    )
                 {
                     component.Min = minValue;
                     component.Max = maxValue;
-                    // The names are swapped on both sides, grid and component, so the values pass
-                    // through in matching pairs.
-                    component.NormalizationMin = normMax;
-                    component.NormalizationMax = normMin;
+                    // Columns 3 and 4 carry each other's names (see the constructor), so the
+                    // "NormalizationMax" cell holds the minimum.
+                    component.NormalizationMin = normMin;
+                    component.NormalizationMax = normMax;
 
                     // Weights are floored so the total cannot exceed 100, e.g. 33.4 + 33.3 + 33.3
                     // becomes 33 + 33 + 33 = 99.
