@@ -10,9 +10,9 @@ namespace NCKoridor.Util
         /// <summary>
         /// Throws InvalidCastException when the variable is not an ISylarelNamedVariable.
         /// </summary>
-        public static void SetName(this ISylarelVariable var,string name )
+        public static void SetName(this ISylarelVariable variable,string name )
         {
-            var namedVar = var as ISylarelNamedVariable;
+            var namedVar = variable as ISylarelNamedVariable;
             if (namedVar != null)
             {
                 namedVar.Name = name;

@@ -31,7 +31,7 @@ namespace NCKoridor.Workflow
         {
             get
             {
-                return _style ?? (_style = SetDefaultStyle());
+                return _style ?? (_style = CreateDefaultStyle());
             }
             set
             {
@@ -42,14 +42,13 @@ namespace NCKoridor.Workflow
         #region Property Implementations for Derived Classes
 
         /// <summary>
-        /// Must equal CorridorAnalysisOperatorProvider._Guid to tie operators to their provider.
-        /// The setter ignores any value.
+        /// The provider's _Guid ties operators to their provider. The setter ignores any value.
         /// </summary>
         public override string ProviderGUID
         {
             get
             {
-                return "BelraVel.CorridorAnalysisOperatorProvider";
+                return CorridorAnalysisOperatorProvider._Guid;
             }
             set
             { }
@@ -116,7 +115,7 @@ namespace NCKoridor.Workflow
             }
         }
 
-        private Sylarel.Workflow.ISylarelOperatorUIStyle SetDefaultStyle()
+        private Sylarel.Workflow.ISylarelOperatorUIStyle CreateDefaultStyle()
         {
             System.Drawing.Color iconColor = DefaultIconColor;
             System.Drawing.Color backColor = DefaultBackColor;
