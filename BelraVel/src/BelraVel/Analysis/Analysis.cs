@@ -49,9 +49,9 @@ namespace BelraVel.Analysis
       this.buffer = new CostRecord[DiscUsingAnalyzer.bufferLimit];
       this.bufferedCount = 0;
       this.elementCount = 0;
-      string projectDirPath = CorridorUtil.Instance.GetProjectDbFilePath();
+      string projectDbFilePath = CorridorUtil.Instance.GetProjectDbFilePath();
       this.provider =
-          new PermanencyProvider(projectDirPath);
+          new PermanencyProvider(projectDbFilePath);
     }
 
     protected override void AddItem(CostRecord item) {
@@ -108,18 +108,18 @@ namespace BelraVel.Analysis
       }
     }
 
-    protected override double GetCost(uint srcId, uint dscId) {
+    protected override double GetCost(uint srcId, uint dstId) {
       using (ISylarelTable table = this.provider.GetReadableTable()) {
         if (table == null) {
           throw new Exception(MultiLang.ml.ml_string(24, "Tabloya erişilemiyor"));
         }
         table.Criteria.AddBinaryOperator("SourceId", OgcBinaryOperatorType.EQ, srcId);
-        table.Criteria.AddBinaryOperator("DestinationId", OgcBinaryOperatorType.EQ, dscId);
+        table.Criteria.AddBinaryOperator("DestinationId", OgcBinaryOperatorType.EQ, dstId);
         table.FetchRows();
         if (table.Read()) {
           return (double)table.Current["Cost"];
         } else {
-          throw new Exception(MultiLang.ml.ml_string(25, "Boyle bir kayıt yok: src : ") + srcId + " dsc : " + dscId);
+          throw new Exception(MultiLang.ml.ml_string(25, "Boyle bir kayıt yok: src : ") + srcId + " dsc : " + dstId);
         }
       }
     }
@@ -164,7 +164,7 @@ namespace BelraVel.Analysis
 
     protected abstract IEnumerable<CostRecord> GetRecordsWithSrcId(uint srcId);
 
-    protected abstract double GetCost(uint srcId, uint dscId);
+    protected abstract double GetCost(uint srcId, uint dstId);
 
     /// <summary>
     /// Adds a grid element to the network.
@@ -227,11 +227,11 @@ namespace BelraVel.Analysis
         yield return result;
         // Edges of the path just found get their cost multiplied by advancementRatio. A ratio
         // above 1 makes the next search avoid them.
-        UpdatePreferencials(result, preferentialPathCosts, advancementRatio);
+        UpdatePreferentials(result, preferentialPathCosts, advancementRatio);
       }
     }
 
-    private bool ExecuteAlgorithm(uint srcId, uint dscId, IList<Point> resultToPopulate, Dictionary<uint, Dictionary<uint, double>> preferentials) {
+    private bool ExecuteAlgorithm(uint srcId, uint dstId, IList<Point> resultToPopulate, Dictionary<uint, Dictionary<uint, double>> preferentials) {
       INode current = null;
       // As with the child nodes below, the first argument is the parent. The start has none, so
       // uint.MaxValue stands in.
@@ -243,7 +243,7 @@ namespace BelraVel.Analysis
       resultToPopulate.Clear();
       while (!openSet.IsEmpty()) {
         current = openSet.Remove();
-        if (current.UniqueId == dscId) {
+        if (current.UniqueId == dstId) {
           found = true;
           break;
         }
@@ -260,7 +260,7 @@ namespace BelraVel.Analysis
           }
           // This is the straight-line grid distance to the end. As with any A* search, a path is
           // lowest-cost only when no edge costs less than its length in grid steps.
-          double hValue = Math.Sqrt(IdDistanceSquared(item.Dst, dscId));
+          double hValue = Math.Sqrt(IdDistanceSquared(item.Dst, dstId));
           child = new Node(item.Src, item.Dst, newGValue, hValue);
           openSet.Add(child);
         }
@@ -282,11 +282,10 @@ namespace BelraVel.Analysis
       Point2d point2 = GetPoint(id2);
       double dx = (double)point1.X - (double)point2.X;
       double dy = (double)point1.Y - (double)point2.Y;
-      double result = dx * dx + dy * dy;
-      return result;
+      return dx * dx + dy * dy;
     }
 
-    private void UpdatePreferencials(IList<Point> result, Dictionary<uint, Dictionary<uint, double>> preferentialPathCosts, double ratio) {
+    private void UpdatePreferentials(IList<Point> result, Dictionary<uint, Dictionary<uint, double>> preferentialPathCosts, double ratio) {
       // result does not hold the start point, so the edge leaving the start keeps its cost. An
       // empty path, where start and end are one node, has no edge to make dearer.
       if (result.Count == 0) {

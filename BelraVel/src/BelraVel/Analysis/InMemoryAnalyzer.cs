@@ -34,7 +34,7 @@ namespace BelraVel.Analysis
 
         uint size;
         CostRecord[] arrayOfCosts;
-        CostRecordComparer comparor;
+        CostRecordComparer comparer;
         private uint elementCount;
         public override uint ElementCount
         {
@@ -50,7 +50,7 @@ namespace BelraVel.Analysis
             size = (uint)(segmentCount * 2);
             arrayOfCosts = new CostRecord[size];
             this.elementCount = 0;
-            comparor = new CostRecordComparer();
+            comparer = new CostRecordComparer();
 
             minX = minY = uint.MaxValue;
             maxX = maxY = 0;
@@ -62,10 +62,10 @@ namespace BelraVel.Analysis
         /// </summary>
         public override void DoneAdding()
         {
-            Array.Sort(arrayOfCosts, 0, (int) this.ElementCount, comparor);
+            Array.Sort(arrayOfCosts, 0, (int) this.ElementCount, comparer);
         }
 
-        protected override double GetCost(uint srcId, uint dscId)
+        protected override double GetCost(uint srcId, uint dstId)
         {
             CostRecord cr;
             cr.Src = srcId;
@@ -73,7 +73,7 @@ namespace BelraVel.Analysis
             cr.Cost = 0;
             // BinarySearch may land on any of several records with the same Src, so the loop below
             // walks back to the first one.
-            int index = Array.BinarySearch(arrayOfCosts, 0, (int)this.ElementCount, cr, comparor);
+            int index = Array.BinarySearch(arrayOfCosts, 0, (int)this.ElementCount, cr, comparer);
             while (index >= 0)
             {
                 if (arrayOfCosts[index].Src != srcId)
@@ -88,16 +88,16 @@ namespace BelraVel.Analysis
             {
                 index++;
             }
-            // Walks the records of srcId on to the one that leads to dscId.
+            // Walks the records of srcId on to the one that leads to dstId.
             while (index >= 0 && index < this.ElementCount && arrayOfCosts[index].Src == srcId)
             {
-                if (arrayOfCosts[index].Dst == dscId)
+                if (arrayOfCosts[index].Dst == dstId)
                 {
                     return arrayOfCosts[index].Cost;
                 }
                 index++;
             }
-            throw new Exception(MultiLang.ml.ml_string(25, "Boyle bir kayıt yok: src : ") + srcId + " dsc : " + dscId);
+            throw new Exception(MultiLang.ml.ml_string(25, "Boyle bir kayıt yok: src : ") + srcId + " dsc : " + dstId);
         }
 
         protected override IEnumerable<CostRecord> GetRecordsWithSrcId(uint srcId)
@@ -106,7 +106,7 @@ namespace BelraVel.Analysis
             cr.Dst = 0;
             cr.Cost = 0;
             cr.Src = srcId;
-            int index = Array.BinarySearch(arrayOfCosts, 0, (int)this.ElementCount, cr, comparor);
+            int index = Array.BinarySearch(arrayOfCosts, 0, (int)this.ElementCount, cr, comparer);
             while (index >= 0)
             {
                 if (arrayOfCosts[index].Src != srcId)

@@ -40,15 +40,15 @@ namespace BelraVel.Analysis
         }
 
         /// <summary>
-        /// With deletePreviousRecrods false, the rows already stored are kept and can be added to.
+        /// With deletePreviousRecords false, the rows already stored are kept and can be added to.
         /// </summary>
-        public ISylarelTable GetWritableTable(bool deletePreviousRecrods)
+        public ISylarelTable GetWritableTable(bool deletePreviousRecords)
         {
             ISylarelTable result = null;
             if (db.Tables.Contains(TableName))
             {
                 result = db.Tables[TableName].Clone<ISylarelTable>();
-                if (deletePreviousRecrods)
+                if (deletePreviousRecords)
                 {
                     result.DeleteAll();
                 }
