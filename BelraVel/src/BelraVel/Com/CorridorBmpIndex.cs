@@ -27,19 +27,16 @@ namespace BelraVel.Com
             var LL = borderLimits.Cll;
             var UR = borderLimits.Cur;
 
-            var limMaxX = UR.X;
-            var limMaxY = UR.Y;
-
-            var limitY = limMaxY - LL.Y;
-            var limitX = limMaxX - LL.X;
+            var limitY = UR.Y - LL.Y;
+            var limitX = UR.X - LL.X;
 
             double networkStep = CorridorUtil.Instance.ComputeNetworkStep(borderLimits, resolution);
 
             // Truncates like the grid's floor, so the bitmap has one pixel per grid cell.
             int bmpWidth = (int)(limitX / networkStep);
-            int bmpHeigth = (int)(limitY / networkStep);
+            int bmpHeight = (int)(limitY / networkStep);
 
-            bmp = new Bitmap(bmpWidth, bmpHeigth, PixelFormat.Format32bppRgb);
+            bmp = new Bitmap(bmpWidth, bmpHeight, PixelFormat.Format32bppRgb);
             using (Graphics graphics = Graphics.FromImage(bmp))
             {
                 var points = GetPoints(border, LL, networkStep);
@@ -57,15 +54,15 @@ namespace BelraVel.Com
 
                 var polyPart = SylarelApplication.Current.Sylarel.NewPoly() as ISylarelComplexPoly;
 
-                SylarelObjectEx _obj = SylarelObjectEx.CreateNew();
+                SylarelObjectEx obj = SylarelObjectEx.CreateNew();
                 var prohItemLength = prohibitedItems.NumElem;
                 for (int i = 0; i < prohItemLength; i++)
                 {
-                    prohibitedItems.Get(i, ref _obj);
+                    prohibitedItems.Get(i, ref obj);
 
                     // Outer rings and holes of all areas are merged into one pool, so a hole can
                     // re-allow the inside of another area's ring.
-                    ISylarelComplexPoly poly = _obj.P as ISylarelComplexPoly;
+                    ISylarelComplexPoly poly = obj.P as ISylarelComplexPoly;
                     if (poly != null)
                     {
                         for (int j = 0; j < poly.Outs.Num; j++)
@@ -191,7 +188,7 @@ namespace BelraVel.Com
         }
 
 
-        #region Ineer classes
+        #region Inner classes
         class PolyAreaComparer : IComparer<PPLineType>
         {
             /// <summary>

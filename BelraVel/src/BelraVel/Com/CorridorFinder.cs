@@ -81,10 +81,10 @@ namespace BelraVel.Com
             // Grid oluşturulamadıysa boş dön
             if ( grid == null)  return null;
                 
-            // grid listesindeki düğüm sayısını alır.
-            int nodeCount = grid.Count;
-            // Analyzer is sized from the node count before any element is added.
-            IAnalyzer analyzer = AnalyzerFactory.GetAnalyzer(nodeCount);
+            // grid listesindeki segment sayısını alır.
+            int segmentCount = grid.Count;
+            // Analyzer is sized from the segment count before any element is added.
+            IAnalyzer analyzer = AnalyzerFactory.GetAnalyzer(segmentCount);
             SylarelObjectEx borderEx = SylarelObjectEx.CreateNew();
             borderCollection.Get(0, ref borderEx);
             // Only the bounding limits of the border are used; grid indices are offsets from its
@@ -109,15 +109,15 @@ namespace BelraVel.Com
                 return analyzer;
             }
 
-            ISylarelProgressBar proggressbar = nutils.ProgressBar;
-            if (proggressbar == null)
+            ISylarelProgressBar progressBar = nutils.ProgressBar;
+            if (progressBar == null)
             {
                 return analyzer;
             }
 
             try
             {
-                proggressbar._ShowPercent(nodeCount, 0, 0, ml.ml_string(54, "Analiz ediliyor (ESC - Durdur)"));
+                progressBar._ShowPercent(segmentCount, 0, 0, ml.ml_string(54, "Analiz ediliyor (ESC - Durdur)"));
 
                 // Border bound tespit edildi. Şimdi grid elemanları eklenecek.
                 bool isGeographic = CorridorUtil.Instance.IsGeographicProjection();
@@ -125,19 +125,19 @@ namespace BelraVel.Com
                 Coor3D startCoor = new Coor3D();
                 Coor3D endCoor = new Coor3D();
                 double cost = 0;
-                foreach (GridSegment nodeItem in grid.GetAll())
+                foreach (GridSegment segment in grid.GetAll())
                 {
-                    parameters[CostComponentSourceType.Slope] = nodeItem.slope;
-                    parameters[CostComponentSourceType.LateralSlope] = nodeItem.lateralSlope;
+                    parameters[CostComponentSourceType.Slope] = segment.slope;
+                    parameters[CostComponentSourceType.LateralSlope] = segment.lateralSlope;
 
                     // Grid indices are turned back into world coordinates from the lower-left
                     // corner and the step.
-                    startCoor.C.X = CorridorUtil.Instance.GetVal(nodeItem.startX, startPoint.C.X, step);
-                    startCoor.C.Y = CorridorUtil.Instance.GetVal(nodeItem.startY, startPoint.C.Y, step);
-                    startCoor.Z = nodeItem.startZ;
-                    endCoor.C.X = CorridorUtil.Instance.GetVal(nodeItem.endX, startPoint.C.X, step);
-                    endCoor.C.Y = CorridorUtil.Instance.GetVal(nodeItem.endY, startPoint.C.Y, step);
-                    endCoor.Z = nodeItem.endZ;
+                    startCoor.C.X = CorridorUtil.Instance.GetVal(segment.startX, startPoint.C.X, step);
+                    startCoor.C.Y = CorridorUtil.Instance.GetVal(segment.startY, startPoint.C.Y, step);
+                    startCoor.Z = segment.startZ;
+                    endCoor.C.X = CorridorUtil.Instance.GetVal(segment.endX, startPoint.C.X, step);
+                    endCoor.C.Y = CorridorUtil.Instance.GetVal(segment.endY, startPoint.C.Y, step);
+                    endCoor.Z = segment.endZ;
 
                     // startCoor -> endCoor segmentinin maliyeti hesaplandi.
                     cost = ((CorridorGeoFunction)geoFunction).Calculate(startCoor, endCoor, parameters, isGeographic);
@@ -147,12 +147,12 @@ namespace BelraVel.Com
                     if (cost >= 0)
                     {
                         // favor specials seçili ise special çizgi tipine ayırma işlemi gerçekleştirilir.
-                        if (nodeItem.lateralSlope < 0 & favorSpecials)
+                        if (segment.lateralSlope < 0 & favorSpecials)
                         {
                             cost /= 1000;
                         }
 
-                        analyzer.AddGridElement(nodeItem.startX, nodeItem.startY, nodeItem.endX, nodeItem.endY, (float) cost, true);
+                        analyzer.AddGridElement(segment.startX, segment.startY, segment.endX, segment.endY, (float) cost, true);
                     }
 
                     // Reverse direction climbs the opposite way, so slope is negated before
@@ -162,21 +162,21 @@ namespace BelraVel.Com
                     if (cost >= 0)
                     {
                         // favor specials seçili ise special çizgi tipine ayırma işlemi gerçekleştirilir.
-                        if (nodeItem.lateralSlope < 0 & favorSpecials)
+                        if (segment.lateralSlope < 0 & favorSpecials)
                         {
                             cost /= 1000;
                         }
 
                         // Each segment is added as two directed edges because costs differ by
                         // direction.
-                        analyzer.AddGridElement(nodeItem.endX, nodeItem.endY, nodeItem.startX, nodeItem.startY, (float)cost, true);
+                        analyzer.AddGridElement(segment.endX, segment.endY, segment.startX, segment.startY, (float)cost, true);
                     }
 
                     counter++;
                     // Progress and Escape are checked every 1024 segments to keep UI calls cheap.
                     if ((counter % 1024) == 0)
                     {
-                        proggressbar._UpdatePercent(counter);
+                        progressBar._UpdatePercent(counter);
                         if (KeyboardManager.EscapePressed)
                         {
                             // Escape abandons building; null makes the caller return an empty
@@ -193,7 +193,7 @@ namespace BelraVel.Com
             finally
             {
                 // Runs on every exit path, including cancel and early return.
-                proggressbar._ClosePercent();
+                progressBar._ClosePercent();
             }
 
             return analyzer;
@@ -204,13 +204,13 @@ namespace BelraVel.Com
             ISylarelGeoFunction zetGeoFunction, 
             ISylarelObjectCollection specials, 
             ISylarelObjectCollection prohibited, 
-            ISylarelObjectCollection constHeighItems)
+            ISylarelObjectCollection constHeightItems)
         {
             SimpleGridGenerator gridGenerator = new SimpleGridGenerator(
                 borderCollection,
                 prohibited,
                 specials, //Burada special'larin oldugu collection olacak
-                constHeighItems,
+                constHeightItems,
                 this.Resolution,
                 zetGeoFunction);
 
@@ -236,13 +236,13 @@ namespace BelraVel.Com
             ISylarelGeoFunction zetGeoFunction,
             ISylarelObjectCollection specials,
             ISylarelObjectCollection prohibited,
-            ISylarelObjectCollection constHeighItems)
+            ISylarelObjectCollection constHeightItems)
         {
             IAnalyzer analyzer = null;
             int metaKey = 0;
 
             // Grid is always regenerated, even when the cached analyzer is reused below.
-            ExtendingList grid = GetGrid(borderCollection, zetGeoFunction, specials, prohibited, constHeighItems);
+            ExtendingList grid = GetGrid(borderCollection, zetGeoFunction, specials, prohibited, constHeightItems);
             ICache cache = CacheManager.GetCache();
             // Null here means no analyzer was cached by a previous run.
             object oldGridMeta = cache.GetActiveObject("analyzerLastUsedGridMetaKey");
@@ -252,7 +252,7 @@ namespace BelraVel.Com
             {
                 // Only CorridorGeoFunction contributes to the key; any other type forces a
                 // rebuild.
-                currSearchMeta.AddString("GeoFunction", (geoFunction as CorridorGeoFunction).GetCode().ToString());
+                currSearchMeta.AddString("GeoFunction", geoFunction.GetCode().ToString());
                 currSearchMeta.AddString("FavorSpecials", favorSpecials.ToString(Statics.UsCulture));
             }
             else
@@ -289,8 +289,8 @@ namespace BelraVel.Com
                 return analyzer;
             }
 
-            int oldgriddata = (int)cache.GetActiveObject("gridMetaRotKey");
-            currSearchMeta.AddString(OldGridMetaKey, oldgriddata.ToString());
+            int gridMeta = (int)cache.GetActiveObject("gridMetaRotKey");
+            currSearchMeta.AddString(OldGridMetaKey, gridMeta.ToString());
             metaKey = currSearchMeta.Serialize().GetHashCode();
             // Same key as the cached analyzer: reuse it and skip the costly rebuild.
             if ((int)cache.GetActiveObject("analyzerMetaRotKey") == metaKey)
@@ -319,7 +319,7 @@ namespace BelraVel.Com
             {
                 // Rot üzerine yeni metayı/analyzer'ı kaydediyorum.
                 // Yukarıda dispose edildi ama rot üzerindeki gridMeta'yı temizlemeye gerek yok. Çünkü üzerine yazılacak.
-                analyzerLastUsedGridMetaRotCookie = cache.Add(oldgriddata, "analyzerLastUsedGridMetaKey");
+                analyzerLastUsedGridMetaRotCookie = cache.Add(gridMeta, "analyzerLastUsedGridMetaKey");
                 analyzerMetaRotCookie = cache.Add(metaKey, "analyzerMetaRotKey");
                 analyzerDataRotCookie = cache.Add(analyzer, "analyzerDataRotKey");
             }
@@ -336,7 +336,7 @@ namespace BelraVel.Com
             ISylarelGeoFunction zetGeoFunction,
             ISylarelObjectCollection specials,
             ISylarelObjectCollection prohibited,
-            ISylarelObjectCollection constHeighItems)
+            ISylarelObjectCollection constHeightItems)
         {
             ISylarelObjectCollection result = SylarelApplication.Current.Sylarel2.NewCollection(0);
             // Starts empty so every early return yields an empty collection instead of null.
@@ -364,7 +364,7 @@ namespace BelraVel.Com
                 zetGeoFunction, 
                 specials,
                 prohibited, 
-                constHeighItems);
+                constHeightItems);
 
             // No analyzer or no edges means no route can be found; return the empty collection.
             if (analyzer == null || analyzer.ElementCount <= 0)
@@ -380,15 +380,15 @@ namespace BelraVel.Com
                 return result;
             }
 
-            ISylarelProgressBar proggressbar = nutils.ProgressBar;
-            if (proggressbar == null)
+            ISylarelProgressBar progressBar = nutils.ProgressBar;
+            if (progressBar == null)
             {
                 return result;
             }
 
             try
             {
-                proggressbar._ShowPercent(parameters.AlternativeCount, 0, 0,  string.Concat(ml.ml_string(55, "Çözümleniyor "), ml.ml_string(56, "(ESC - Durdur)")));
+                progressBar._ShowPercent(parameters.AlternativeCount, 0, 0,  string.Concat(ml.ml_string(55, "Çözümleniyor "), ml.ml_string(56, "(ESC - Durdur)")));
 
                 int answerCount = 0;
                 // Points are snapped to the nearest grid node, e.g. X 105.4 with corner 100 and
@@ -404,21 +404,21 @@ namespace BelraVel.Com
 
                 // Yields up to AlternativeCount paths; VariationRatio controls how far
                 // alternatives may differ.
-                foreach(IList<Point> lst in analyzer.GetKShortestPath(startX, startY, endX, endY, parameters.AlternativeCount, parameters.VariationRatio))
+                foreach(IList<Point> path in analyzer.GetKShortestPath(startX, startY, endX, endY, parameters.AlternativeCount, parameters.VariationRatio))
                 {
                     // An empty path ends the search with null, unlike the empty collection of
                     // other early returns; routes already collected are discarded.
-                    if (lst.Count == 0)
+                    if (path.Count == 0)
                     {
                         result.DestroyAllObjects();
                         return null; // çözümlenemediyse null dön
                     }
 
-                    SylarelObject result_obj = SylarelApplication.Current.Sylarel.NewObject(Cases.PolyCase);
+                    SylarelObject resultObj = SylarelApplication.Current.Sylarel.NewObject(Cases.PolyCase);
                     PPLineType resultPoly = SylarelApplication.Current.Sylarel.NewPoly();
                     Coor prevPoint = Coor.Empty;
                     int prevKey = -1;
-                    foreach (Point node in lst)
+                    foreach (Point node in path)
                     {
                         keyCoor.C.X = border.Cll.X + node.X*step;
                         keyCoor.C.Y = border.Cll.Y + node.Y*step;
@@ -451,7 +451,7 @@ namespace BelraVel.Com
                                 // If the line starts at the previous point it is added front to
                                 // back, otherwise back to front; the vertex at the previous point
                                 // is skipped in both cases.
-                                if (Math.Abs(specialFirstCoor.Y - prevPoint.Y) < 1.0E-5 && Math.Abs(specialFirstCoor.X - prevPoint.X) < 1.0E-5)
+                                if (Math.Abs(specialFirstCoor.Y - prevPoint.Y) < Statics.Epsilon && Math.Abs(specialFirstCoor.X - prevPoint.X) < Statics.Epsilon)
                                 {
                                     for (int i = 1; i < specialNum; i++)
                                     {
@@ -487,13 +487,13 @@ namespace BelraVel.Com
                     {
                         // Results are stored in object fields: W length, ObjName total cost,
                         // Thicknes average slope, Cls maximum slope.
-                        result_obj.W = (float) costVals.Length;
-                        result_obj.ObjName = costVals.TotalCost.ToString(Statics.UsCulture);
-                        result_obj.Thicknes = costVals.AvgSlope;
-                        result_obj.Cls = costVals.MaxSlope.ToString(Statics.UsCulture);
-                        result_obj.Tag = Cases.PolyCase;
+                        resultObj.W = (float) costVals.Length;
+                        resultObj.ObjName = costVals.TotalCost.ToString(Statics.UsCulture);
+                        resultObj.Thicknes = costVals.AvgSlope;
+                        resultObj.Cls = costVals.MaxSlope.ToString(Statics.UsCulture);
+                        resultObj.Tag = Cases.PolyCase;
                         ISylarel6BackRef bkref = SylarelApplication.Current.Sylarel.NewBackRef(-1);
-                        result.Add(result_obj, bkref, resultPoly, IntPtr.Zero);
+                        result.Add(resultObj, bkref, resultPoly, IntPtr.Zero);
 
                         // Escape checked per alternative; already collected routes are discarded.
                         if (KeyboardManager.EscapePressed)
@@ -505,7 +505,7 @@ namespace BelraVel.Com
                     }
 
                     answerCount++;
-                    proggressbar._UpdatePercent(answerCount);
+                    progressBar._UpdatePercent(answerCount);
 
                     // Poly is released after being added, every alternative.
                     SylarelApplication.Current.Sylarel.DisposePoly(resultPoly);
@@ -513,7 +513,7 @@ namespace BelraVel.Com
             }
             finally
             {
-                proggressbar._ClosePercent();
+                progressBar._ClosePercent();
             }
             #endregion
 

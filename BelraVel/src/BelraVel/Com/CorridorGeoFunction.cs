@@ -30,7 +30,7 @@ namespace BelraVel.Com
         private ISylarelGeoFunction _zetGeoFunction;
 
         private List<ICostComponent> linearCostComponents;
-        private List<ICostComponent> discreeteCostComponents;
+        private List<ICostComponent> discreteCostComponents;
 
         private SpecialCoordinates specialCoordinates;
         private Dictionary<int, double> precalculated; 
@@ -46,7 +46,7 @@ namespace BelraVel.Com
             precalculated = new Dictionary<int, double>();
             specialCoordinates = new SpecialCoordinates();
             linearCostComponents = new List<ICostComponent>();
-            discreeteCostComponents = new List<ICostComponent>();
+            discreteCostComponents = new List<ICostComponent>();
         }
 
         public CorridorGeoFunction( ISylarelObjectCollection specialItems, 
@@ -73,7 +73,7 @@ namespace BelraVel.Com
                 switch (cost.Type)
                 {
                     case CostComponentType.Discrete:
-                        this.discreeteCostComponents.Add(cost);
+                        this.discreteCostComponents.Add(cost);
                         break;
                     case CostComponentType.Linear:
                         this.linearCostComponents.Add(cost);
@@ -95,7 +95,7 @@ namespace BelraVel.Com
                 metaDataProducer.AddString("component"+counter.ToString(), component.GetDescription());
                 counter++;
             }
-            foreach(ICostComponent component in this.discreeteCostComponents )
+            foreach(ICostComponent component in this.discreteCostComponents )
             {
                 metaDataProducer.AddString( "component" + counter.ToString(), component.GetDescription());
                 counter++;
@@ -123,12 +123,12 @@ namespace BelraVel.Com
             }
         }
 
-        public ICostValues Calculate(PPLineType poly, bool isGeoGraphic)
+        public ICostValues Calculate(PPLineType poly, bool isGeographic)
         {
             ICostValues retVal = new CostValues( DefaultUnitCost );
             Coor lastCoord = Coor.Empty;
             double lastZ = 0;
-            bool special = false;
+            bool lastIsConstantHeight = false;
 
             Dictionary<CostComponentSourceType, double> values = new Dictionary<CostComponentSourceType, double>();
             values.Add(CostComponentSourceType.LateralSlope, 0);
@@ -172,7 +172,7 @@ namespace BelraVel.Com
                             {
                                 // Thicknes holds the piece's unit cost, so a 250 long piece with
                                 // Thicknes 4 adds 1000.
-                                double val = dummyObj.Thicknes * (isGeoGraphic ? CorridorUtil.Instance.CalculateGeographicLength(dummyPoly) : Sylarel.Topology.Geometries.Geometry.FromPolyLine(dummyPoly).Length);
+                                double val = dummyObj.Thicknes * (isGeographic ? CorridorUtil.Instance.CalculateGeographicLength(dummyPoly) : Sylarel.Topology.Geometries.Geometry.FromPolyLine(dummyPoly).Length);
                                 retVal.Add( new CostValue(Statics.GetNameOf((Util.RoadTag)dummyObj.PLine.PBS), 100, val) );
                                 // The route vertices covered by the piece are skipped once the
                                 // segment up to its start is priced below; this assumes the route
@@ -184,25 +184,24 @@ namespace BelraVel.Com
                     }
                 }
 
-                Coor endCoor3D = startCoor.C;
-                bool endSpecial = false;
-                double endZ = CorridorUtil.Instance.calcZOf(endCoor3D, _zetGeoFunction, this.constHeightItems, out endSpecial);
+                Coor endCoor = startCoor.C;
+                bool endIsConstantHeight = false;
+                double endZ = CorridorUtil.Instance.calcZOf(endCoor, _zetGeoFunction, this.constHeightItems, out endIsConstantHeight);
 
                 // The first vertex only sets the starting point; cost is accrued from the second
                 // vertex on.
                 if (!lastCoord.IsEmpty)
                 {
-                    IEnumerable<Coor> coords = this.GetGridIntersectingCoordinates(lastCoord, endCoor3D);
-                    foreach (Coor currCoord in coords)
+                    foreach (Coor currCoord in this.GetGridIntersectingCoordinates(lastCoord, endCoor))
                     {
-                        bool currSpecial = false;
-                        double currZ = (CorridorUtil.Instance.calcZOf(currCoord, _zetGeoFunction, this.constHeightItems, out currSpecial));
+                        bool currIsConstantHeight = false;
+                        double currZ = (CorridorUtil.Instance.calcZOf(currCoord, _zetGeoFunction, this.constHeightItems, out currIsConstantHeight));
                         double currDist = Statics.Distance(lastCoord, currCoord);
                         // Zero-length steps, such as a grid crossing landing exactly on the
                         // previous point, are skipped so slope never divides by zero.
                         if (currDist > 0)
                         {
-                            if( isGeoGraphic )
+                            if( isGeographic )
                                 currDist = CorridorUtil.Instance.CalculateGeographicLength(lastCoord, currCoord);
                             // Geographic lengths this small are also skipped for the same reason.
                             if (currDist < 1e-5)
@@ -211,7 +210,7 @@ namespace BelraVel.Com
                             double currSlope = 0;
                             // Slope is left at zero where either end has a fixed height from the
                             // constant height items, so those points never yield slope cost.
-                            if (!currSpecial && !special)
+                            if (!currIsConstantHeight && !lastIsConstantHeight)
                             {
                                 currSlope = (currZ - lastZ) / currDist;
                                 currLatSlope = CorridorUtil.Instance.GetLateralSlope(lastCoord, currCoord, _zetGeoFunction, currDist);
@@ -220,7 +219,7 @@ namespace BelraVel.Com
                             values[CostComponentSourceType.Slope] = currSlope;
                             values[CostComponentSourceType.LateralSlope] = currLatSlope;
                             
-                            ICostValues cv = CalculateValues(lastCoord.ToCoor3D(), currCoord.ToCoor3D(), values, isGeoGraphic);
+                            ICostValues cv = CalculateValues(lastCoord.ToCoor3D(), currCoord.ToCoor3D(), values, isGeographic);
 
                             if (cv == null)
                             {
@@ -247,14 +246,14 @@ namespace BelraVel.Com
                                 retVal.Length += cv.Length;
                                 lastCoord = currCoord;
                                 lastZ = currZ;
-                                special = currSpecial;
+                                lastIsConstantHeight = currIsConstantHeight;
                             }
                         }
                     }
                 }
 
                 // The vertex becomes the new start even when pieces before it were skipped.
-                lastCoord = endCoor3D;
+                lastCoord = endCoor;
                 lastZ = endZ;
                 if (pieceEnd > i)
                 {
@@ -263,7 +262,7 @@ namespace BelraVel.Com
                     lastCoord = poly[i].C;
                     // Restarts slope sampling from the piece's end so the next segment is measured
                     // from there.
-                    lastZ = CorridorUtil.Instance.calcZOf(lastCoord, _zetGeoFunction, this.constHeightItems, out special);
+                    lastZ = CorridorUtil.Instance.calcZOf(lastCoord, _zetGeoFunction, this.constHeightItems, out lastIsConstantHeight);
                 }
             }
 
@@ -310,24 +309,24 @@ namespace BelraVel.Com
         {
             double step = CorridorUtil.Instance.ComputeNetworkStep(this.BorderPoly.GetLimits(), this.resolution);
             Coor limitLowerLeftCoord = this.LimitLowerLeftCoord;
-            double um_x = second.X - first.X;
-            double um_y = second.Y - first.Y;
+            double dx = second.X - first.X;
+            double dy = second.Y - first.Y;
 
-            double m_x = first.X - limitLowerLeftCoord.X;
-            double m_y = first.Y - limitLowerLeftCoord.Y;
+            double offsetX = first.X - limitLowerLeftCoord.X;
+            double offsetY = first.Y - limitLowerLeftCoord.Y;
 
             // Snaps down to the grid line at or below the start. With corner x 100, step 10 and
             // first x 137 this is 130.
-            double Unitx = limitLowerLeftCoord.X + ((int)(m_x / step)) * step;
-            double Unity = limitLowerLeftCoord.Y + ((int)(m_y / step)) * step;
+            double nextGridX = limitLowerLeftCoord.X + ((int)(offsetX / step)) * step;
+            double nextGridY = limitLowerLeftCoord.Y + ((int)(offsetY / step)) * step;
 
             double stepX = 0, stepY = 0;
 
-            if (um_x > 0)
+            if (dx > 0)
             {
                 // Moving in the positive direction, the next crossing is the line above, 140 in
                 // the example; moving negative, 130 is the next line to cross.
-                Unitx += step;
+                nextGridX += step;
                 stepX = step;
             }
             else
@@ -335,9 +334,9 @@ namespace BelraVel.Com
                 stepX = -step;
             }
 
-            if (um_y > 0)
+            if (dy > 0)
             {
-                Unity += step;
+                nextGridY += step;
                 stepY = step;
             }
             else
@@ -353,28 +352,28 @@ namespace BelraVel.Com
                 coordY = Coor.Empty;
                 // A direction with no movement never yields crossings, which also keeps the
                 // division by zero from being reached.
-                if ((um_x > 0 && Unitx < second.X || um_x < 0 && Unitx > second.X))
+                if ((dx > 0 && nextGridX < second.X || dx < 0 && nextGridX > second.X))
                 {
-                    double yw = (Unitx - first.X) * um_y / um_x + first.Y;
-                    coordX = new Coor(Unitx, yw);
+                    double crossY = (nextGridX - first.X) * dy / dx + first.Y;
+                    coordX = new Coor(nextGridX, crossY);
                 }
-                if ((um_y > 0 && Unity < second.Y || um_y < 0 && Unity > second.Y))
+                if ((dy > 0 && nextGridY < second.Y || dy < 0 && nextGridY > second.Y))
                 {
-                    double xw = (Unity - first.Y) * um_x / um_y + first.X;
-                    coordY = new Coor(xw, Unity);
+                    double crossX = (nextGridY - first.Y) * dx / dy + first.X;
+                    coordY = new Coor(crossX, nextGridY);
                 };
 
                 if (coordX.IsEmpty && coordY.IsEmpty) break;
                 if (coordX.IsEmpty)
                 {
-                    Unity += stepY;
+                    nextGridY += stepY;
                     yield return coordY;
                     continue;
                 }
 
                 if (coordY.IsEmpty)
                 {
-                    Unitx += stepX;
+                    nextGridX += stepX;
                     yield return coordX;
                     continue;
                 }
@@ -387,12 +386,12 @@ namespace BelraVel.Com
                 // y one follows at zero distance.
                 if(distx > disty)
                 {
-                    Unity += stepY;
+                    nextGridY += stepY;
                     yield return coordY;
                 }
                 else
                 {
-                    Unitx += stepX;
+                    nextGridX += stepX;
                     yield return coordX;
                 }               
             }
@@ -421,12 +420,12 @@ namespace BelraVel.Com
             return null;
         }
 
-        public double Calculate(Coor3D start, Coor3D end, object p, bool isGeographic)
+        public double Calculate(Coor3D start, Coor3D end, object parameters, bool isGeographic)
         {
             ISylarel6BackRef dummy = default(ISylarel6BackRef);
-            if( p is Dictionary<CostComponentSourceType, double> )
+            if( parameters is Dictionary<CostComponentSourceType, double> )
             {
-                var data = p as Dictionary<CostComponentSourceType, double>;
+                var data = parameters as Dictionary<CostComponentSourceType, double>;
                 double segmentLength = Statics.Distance(start.C, end.C);
                 if( segmentLength > 0 )
                 {
@@ -441,19 +440,15 @@ namespace BelraVel.Com
                     // the segment runs along an existing road. Otherwise it is priced below.
                     if (this.specialCoordinates.ContainsKeys(startKey, endKey))
                     {
-                        //if there is a common index in the two lists, a special poriion lies between
+                        //if there is a common index in the two lists, a special portion lies between
                         int specialIndex = this.specialCoordinates.GetIntersection(startKey, endKey);
                         if (specialIndex >= 0)
                         {
                             specialItems.Get(specialIndex, ref dummyObj, ref dummy, ref dummyPoly, IntPtr.Zero);
 
-
-                            double tm = dummyObj.Thicknes;
-
-
                             // Road segments use the piece's unit cost alone, with no slope or
                             // location cost.
-                            return segmentLength * tm;
+                            return segmentLength * dummyObj.Thicknes;
                         }
                     }
                     {
@@ -484,11 +479,11 @@ namespace BelraVel.Com
                             }
                         }
                             
-                        double endCost = this.Calculate(start);
-                        if (endCost >=0)
+                        double startCost = this.Calculate(start);
+                        if (startCost >=0)
                         {
-                            double startCost = this.Calculate(end);
-                            if (startCost >=0 )
+                            double endCost = this.Calculate(end);
+                            if (endCost >=0 )
                             {
                                 // Averages the location cost of both ends.
                                 cost += (endCost + startCost) / 2;
@@ -508,12 +503,12 @@ namespace BelraVel.Com
         /// Like Calculate, but keeps each component's share by name; returns null when any
         /// component rejects its value or either end point is ineligible.
         /// </summary>
-        private ICostValues CalculateValues(Coor3D start, Coor3D end, object p, bool isGeographic)
+        private ICostValues CalculateValues(Coor3D start, Coor3D end, object parameters, bool isGeographic)
         {
             var retVal = new CostValues(0);
-            if (p is Dictionary<CostComponentSourceType, double>)
+            if (parameters is Dictionary<CostComponentSourceType, double>)
             {
-                var data = p as Dictionary<CostComponentSourceType, double>;
+                var data = parameters as Dictionary<CostComponentSourceType, double>;
                 double segmentLength = Statics.Distance(start.C, end.C);
                 if (segmentLength > 0)
                 {
@@ -524,8 +519,7 @@ namespace BelraVel.Com
 
                     foreach (var lcc in this.linearCostComponents)
                     {
-                        var type = lcc.SourceType;
-                        switch (type)
+                        switch (lcc.SourceType)
                         {
                             case CostComponentSourceType.Slope:
                                 var value = data[CostComponentSourceType.Slope];
@@ -597,7 +591,7 @@ namespace BelraVel.Com
             }
 
             double result = 0;
-            foreach( ICostComponent component in this.discreeteCostComponents )
+            foreach( ICostComponent component in this.discreteCostComponents )
             {
                 double val = ((IDiscreteCostComponent)component).GetCost(coordinate);
                 if (val < 0)
@@ -606,7 +600,7 @@ namespace BelraVel.Com
             }
 
             // Caps the cache at 1048576 entries by dropping it all at once.
-            if (precalculated.Count == 1048576)
+            if (precalculated.Count == Statics.TempDictionaryMaxSize)
                 precalculated.Clear();
 
             precalculated.Add(key, result);
@@ -616,7 +610,7 @@ namespace BelraVel.Com
         private ICostValues CalculateValues(Coor3D coordinate)
         {
             var retVal = new CostValues(0);
-            foreach (IDiscreteCostComponent dcc in this.discreeteCostComponents)
+            foreach (IDiscreteCostComponent dcc in this.discreteCostComponents)
             {
                 double val = dcc.GetCost(coordinate);
                 if (val < 0)
@@ -647,7 +641,7 @@ namespace BelraVel.Com
             }
             this.precalculated.Clear();
             this.linearCostComponents.Clear();
-            this.discreeteCostComponents.Clear();
+            this.discreteCostComponents.Clear();
             this._zetGeoFunction = null;
         }
     }

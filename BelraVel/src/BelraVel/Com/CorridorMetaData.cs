@@ -85,13 +85,11 @@ namespace BelraVel.Com
 
                 foreach (string stringKey in this.stringItems.Keys)
                 {
-                    string val = this.stringItems[stringKey];
-                    xml.WriteElementString(stringKey, val);
+                    xml.WriteElementString(stringKey, this.stringItems[stringKey]);
                 }
 
                 // Project path is included so analyses from different projects never match.
-                string prjPath = CorridorUtil.Instance.GetNczPath();
-                xml.WriteElementString("ProjectPath", prjPath);
+                xml.WriteElementString("ProjectPath", CorridorUtil.Instance.GetNczPath());
 
                 xml.WriteEndElement();
                 xml.Close();

@@ -122,8 +122,7 @@ namespace BelraVel.Com
             // A single point left after a special run still ends the route there.
             if (regressor.Count > 0)
             {
-                LineString result = regressor.GetResult();
-                resultConcator.Add(new GisLibLineString(result.GetCoordinates()), false);
+                resultConcator.Add(new GisLibLineString(regressor.GetResult().GetCoordinates()), false);
             }
 
             // Trailing special run is added after the last regression part.
@@ -133,9 +132,7 @@ namespace BelraVel.Com
                 resultConcator.Add(realLine, true);
             }
 
-            ISylarelLineString tmpResult = resultConcator.GetFinalResult();
-
-            return CorridorUtil.Instance.ConvertToPoly(tmpResult);
+            return CorridorUtil.Instance.ConvertToPoly(resultConcator.GetFinalResult());
         }
     }
 }

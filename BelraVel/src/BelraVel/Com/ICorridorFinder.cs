@@ -23,6 +23,6 @@ namespace BelraVel.Com
             ISylarelGeoFunction zetGeoFunction,
             ISylarelObjectCollection specials,
             ISylarelObjectCollection prohibited,
-            ISylarelObjectCollection constHeighItems);
+            ISylarelObjectCollection constHeightItems);
     }
 }

@@ -10,8 +10,8 @@ namespace BelraVel.Com
         /// Gives the cost between two 3D points. isGeographic says whether the coordinates are
         /// geographic.
         /// </summary>
-        double Calculate(Coor3D start, Coor3D end, Object p, bool isGeographic);
-        ICostValues Calculate(PPLineType poly, bool isGeoGraphic);
+        double Calculate(Coor3D start, Coor3D end, Object parameters, bool isGeographic);
+        ICostValues Calculate(PPLineType poly, bool isGeographic);
         /// <summary>
         /// A code that identifies which function this is.
         /// </summary>
