@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BelraVel.Util;
 
 namespace NetworkDataStructure
 {
@@ -23,7 +24,7 @@ namespace NetworkDataStructure
         }
 
         public BinaryHeap()
-            : this(512)
+            : this(Statics.HeapCapacity)
         {
         }
 
@@ -57,24 +58,24 @@ namespace NetworkDataStructure
 
         public void Add(INode item)
         {
-            uint indVal;
-            uint parentIndVal;
-            uint tInd;
-            INode tmpItem;
+            uint parentId;
+            uint parentIndex;
+            uint index;
+            INode parentItem;
 
             // When full, only indexList is doubled (e.g. 512 to 1024). The dictionary grows by
             // itself, so it needs no resizing here.
             if (this.nextItemIndex == this.capacity)
             {
                 //expansion of the arrays
-                uint[] tmpLongArr = new uint[this.capacity * 2];
+                uint[] expandedIndexList = new uint[this.capacity * 2];
                 for (int i = 0; i < this.capacity; i++)
                 {
-                    tmpLongArr[i] = this.indexList[i];
+                    expandedIndexList[i] = this.indexList[i];
                 }
 
                 this.capacity *= 2;
-                this.indexList = tmpLongArr;
+                this.indexList = expandedIndexList;
             }
 
             // Throws ArgumentException if the same UniqueId is already queued. Use PeekAndChange
@@ -91,32 +92,32 @@ namespace NetworkDataStructure
 
             //this part is the moving of the newly entered element to its sorted position.
 
-            //sets k to the node to be moved.
-            tInd = this.nextItemIndex;
+            //sets index to the node to be moved.
+            index = this.nextItemIndex;
 
             // Sift up: parents with a larger value are shifted down one level until the new item's
             // slot is found. Ties stop the climb, so an equal item stays below an older one.
-            while (tInd > 0)
+            while (index > 0)
             {
                 //puts the index of the parent node
-                parentIndVal = (uint)((tInd - 1) / 2);
+                parentIndex = (index - 1) / 2;
 
-                indVal = (uint)this.indexList[parentIndVal];
-                tmpItem = dataTable[indVal];
+                parentId = this.indexList[parentIndex];
+                parentItem = dataTable[parentId];
 
-                if (dataTable[item.UniqueId].CompareTo(tmpItem) >= 0)
+                if (dataTable[item.UniqueId].CompareTo(parentItem) >= 0)
                 {
                     break;
                 }
 
-                this.indexList[tInd] = indVal;
+                this.indexList[index] = parentId;
 
-                tInd = (uint)((tInd - 1) / 2);
+                index = (index - 1) / 2;
             }
 
             // The new id is written once at its final slot rather than being swapped at every
             // level.
-            this.indexList[tInd] = item.UniqueId;
+            this.indexList[index] = item.UniqueId;
             this.nextItemIndex++;
 
         }
@@ -144,19 +145,19 @@ namespace NetworkDataStructure
                 //just in case the last item is removed.
                 this.indexList[0] = this.indexList[this.nextItemIndex];
 
-                uint tSwapInd;
-                uint tmp1;
-                uint tInd = 0;
+                uint smallerChildIndex;
+                uint swappedId;
+                uint index = 0;
                 uint lChildInd;
                 uint rChildInd;
-                INode lChild, rChild, NeededItem;
+                INode lChild, rChild, smallerChild;
 
                 //move down along the tree structure until a proper position is found. The new 1st item is always moved
                 //to the proper position downwards.
                 while (true)
                 {
                     // Children of slot k are 2k+1 and 2k+2, e.g. slot 1 has children 3 and 4.
-                    lChildInd = 2 * tInd + 1;
+                    lChildInd = 2 * index + 1;
                     rChildInd = lChildInd + 1;
 
                     //if there is no left child that means there is not a right child either.
@@ -176,29 +177,29 @@ namespace NetworkDataStructure
 
                     if (rChild == null)
                     {
-                        NeededItem = lChild;
-                        tSwapInd = lChildInd;
+                        smallerChild = lChild;
+                        smallerChildIndex = lChildInd;
                     }
                     else if (lChild.CompareTo(rChild) < 0)
                     {
-                        NeededItem = lChild;
-                        tSwapInd = lChildInd;
+                        smallerChild = lChild;
+                        smallerChildIndex = lChildInd;
                     }
                     else
                     {
-                        NeededItem = rChild;
-                        tSwapInd = rChildInd;
+                        smallerChild = rChild;
+                        smallerChildIndex = rChildInd;
                     }
 
                     //swap the item with one of the children if its F-value is greater.
-                    if (dataTable[this.indexList[tInd]].CompareTo(NeededItem) > 0)
+                    if (dataTable[this.indexList[index]].CompareTo(smallerChild) > 0)
                     {
-                        tmp1 = this.indexList[tSwapInd];
+                        swappedId = this.indexList[smallerChildIndex];
 
-                        this.indexList[tSwapInd] = this.indexList[tInd];
-                        this.indexList[tInd] = tmp1;
+                        this.indexList[smallerChildIndex] = this.indexList[index];
+                        this.indexList[index] = swappedId;
 
-                        tInd = tSwapInd;
+                        index = smallerChildIndex;
                     }
                     //break if the items are in their proper places compared to the items below them.
                     else
@@ -220,46 +221,46 @@ namespace NetworkDataStructure
         {
             if (dataTable.ContainsKey(id))
             {
-                INode n = dataTable[id]; // retrieved from index
-                if (n.GValue > newGValue)
+                INode node = dataTable[id]; // retrieved from index
+                if (node.GValue > newGValue)
                 {
-                    n.GValue = newGValue;
-                    n.ParentId = newParentId;
+                    node.GValue = newGValue;
+                    node.ParentId = newParentId;
 
                     //bubble up
-                    INode tmpItem;
+                    INode parentItem;
 
-                    uint tmpIndex = 0;
-                    uint tmpParInd;
-                    uint ind, INDEX, L;
+                    uint index = 0;
+                    uint parentIndex;
+                    uint ind, parentId, nodeId;
 
                     //Getting the location of the Node directly from the heap instead.
                     for (ind = 0; ind < nextItemIndex; ind++)
                         if (indexList[ind] == id)
                             break;
-                    tmpIndex = ind;
+                    index = ind;
 
                     
                     // Only upward moves are needed, because a lower G can only decrease F.
-                    while (tmpIndex > 0)
+                    while (index > 0)
                     {
                         //Calculate the index of the parent of this node.
-                        tmpParInd = (uint)(tmpIndex - 1) / 2;
-                        INDEX = (uint)this.indexList[tmpParInd];
-                        tmpItem = dataTable[INDEX];
+                        parentIndex = (index - 1) / 2;
+                        parentId = this.indexList[parentIndex];
+                        parentItem = dataTable[parentId];
 
                         //compare the nodes.
-                        if (dataTable[indexList[tmpIndex]].CompareTo(tmpItem) >= 0)
+                        if (dataTable[indexList[index]].CompareTo(parentItem) >= 0)
                         {
                             break;
                         }
 
                         //the node has a lower F-value than its parent. Swap them.
-                        L = (uint)indexList[tmpIndex];
-                        this.indexList[tmpIndex] = INDEX;
-                        this.indexList[tmpParInd] = L;
+                        nodeId = indexList[index];
+                        this.indexList[index] = parentId;
+                        this.indexList[parentIndex] = nodeId;
 
-                        tmpIndex = tmpParInd;
+                        index = parentIndex;
                     }
                 }
                 return true;

@@ -11,7 +11,7 @@ namespace NetworkDataStructure
     public class ClosedSet : Dictionary<uint, INode>, IClosedSet
     {
         public ClosedSet()
-            : base(1024)
+            : base(BelraVel.Util.Statics.InitialSetSize)
         {
         }
         /// <summary>

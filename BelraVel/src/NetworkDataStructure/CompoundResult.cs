@@ -42,7 +42,7 @@ namespace NetworkDataStructure
         /// </summary>
         public string FindResult { get { return this._FindResult ?? "<SYLAREL_GML><MultiGeometry /></SYLAREL_GML>"; } }
 
-        private const char seperator = '-';
+        private const char separator = '-';
 
         public string GuideResult { get; private set; }
         public double ResultLength { get; private set; }
@@ -59,9 +59,9 @@ namespace NetworkDataStructure
         /// </summary>
         public override string ToString()
         {
-            return this.ResultLength.ToString(Statics.USCulture) + seperator
-                 + this.ResultCost.ToString(Statics.USCulture) + seperator
-                 + this.AvgSlope.ToString(Statics.USCulture) + seperator
+            return this.ResultLength.ToString(Statics.USCulture) + separator
+                 + this.ResultCost.ToString(Statics.USCulture) + separator
+                 + this.AvgSlope.ToString(Statics.USCulture) + separator
                  + this.MaxSlope.ToString(Statics.USCulture);
         }
 
@@ -72,7 +72,7 @@ namespace NetworkDataStructure
         {
             // A '-' right after another '-', after an exponent's 'E' or at the start is a minus
             // sign, not a separator, so "2-1E-05--3" splits into "2", "1E-05" and "-3".
-            var splits = System.Text.RegularExpressions.Regex.Split(formatted, "(?<=[^-Ee])" + seperator);
+            var splits = System.Text.RegularExpressions.Regex.Split(formatted, "(?<=[^-Ee])" + separator);
             var numStyle = System.Globalization.NumberStyles.Float;
 
             if (splits.Length != 4)

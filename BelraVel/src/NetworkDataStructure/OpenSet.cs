@@ -12,7 +12,7 @@ namespace NetworkDataStructure
     public class OpenSet : BinaryHeap
     {
         public OpenSet()
-            : base(1024)
+            : base(BelraVel.Util.Statics.InitialSetSize)
         {
         }
         public OpenSet(int capacity)
