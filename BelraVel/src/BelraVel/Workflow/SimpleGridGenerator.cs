@@ -45,18 +45,18 @@ namespace BelraVel.Workflow
 
         #region Input
 
-        PPLineType _input_BoderAsPoly;
+        PPLineType _input_BorderAsPoly;
         private PPLineType Input_BorderAsPoly
         {
             get
             {
-                if (Input_Border != null && _input_BoderAsPoly == null)
+                if (Input_Border != null && _input_BorderAsPoly == null)
                 {
-                    SylarelObjectEx _borderObj = SylarelObjectEx.CreateNew();
-                    Input_Border.Get(0, ref _borderObj);
-                    _input_BoderAsPoly = _borderObj.P;//poly
+                    SylarelObjectEx borderObj = SylarelObjectEx.CreateNew();
+                    Input_Border.Get(0, ref borderObj);
+                    _input_BorderAsPoly = borderObj.P;//poly
                 }
-                return _input_BoderAsPoly;
+                return _input_BorderAsPoly;
             }
 
         }
@@ -105,13 +105,13 @@ namespace BelraVel.Workflow
         #region Constructor
 
         public SimpleGridGenerator(ISylarelObjectCollection borderCollection, ISylarelObjectCollection prohibited,
-            ISylarelObjectCollection specials, ISylarelObjectCollection constHeighItems, Resolution resolution,
+            ISylarelObjectCollection specials, ISylarelObjectCollection constHeightItems, Resolution resolution,
             ISylarelGeoFunction zetGeoFunction)
         {
             this.Input_Border = borderCollection;
             this.Input_ProhibitedItems = prohibited;
             this.Input_SpecialItems = specials;
-            this.Input_ConstHeightItems = constHeighItems;
+            this.Input_ConstHeightItems = constHeightItems;
             this.Variable_Resolution = resolution;
             this.ZetGeoFunction = zetGeoFunction;
         }
@@ -148,9 +148,9 @@ namespace BelraVel.Workflow
 
             // Index 0 is the only border element used; any further elements in the collection are
             // ignored.
-            SylarelObjectEx _borderObj = SylarelObjectEx.CreateNew();
-            border.Get(VAR_INDEX_TARGET_RES, ref _borderObj);
-            PPLineType borderPoly = _borderObj.P;
+            SylarelObjectEx borderObj = SylarelObjectEx.CreateNew();
+            border.Get(VAR_INDEX_TARGET_RES, ref borderObj);
+            PPLineType borderPoly = borderObj.P;
 
             CorridorMetaData metaData = new CorridorMetaData("GridMeta");
             Resolution roadResolution = Variable_Resolution;
@@ -163,13 +163,13 @@ namespace BelraVel.Workflow
 
             // The hash covers every input plus the resolution, so changing any of them makes the
             // cached grid stale and forces a rebuild.
-            int fileHash = metaData.Serialize().GetHashCode();
+            int metaDataHash = metaData.Serialize().GetHashCode();
 
             ExtendingList roadCorridorModel = null;
 
-            var _cache = CacheManager.GetCache();
-            var _cacheObj = _cache.GetActiveObject("gridMetaRotKey");
-            if (_cacheObj == null)
+            var cache = CacheManager.GetCache();
+            var cachedMetaHash = cache.GetActiveObject("gridMetaRotKey");
+            if (cachedMetaHash == null)
             {
                 // A null result (the user pressed ESC) is never cached, so the next call generates
                 // again.
@@ -177,23 +177,22 @@ namespace BelraVel.Workflow
                     GenerateGrid(prohibitedItems, specialItems, constHeightAreas, borderPoly, roadResolution, this.ZetGeoFunction);
                 if (roadCorridorModel != null)
                 {
-                    gridDataRotCookie = _cache.Add(roadCorridorModel, "gridDataRotKey");
-                    gridMetaRotCookie = _cache.Add(fileHash, "gridMetaRotKey");
+                    gridDataRotCookie = cache.Add(roadCorridorModel, "gridDataRotKey");
+                    gridMetaRotCookie = cache.Add(metaDataHash, "gridMetaRotKey");
                 }
             }
             else
             {
-                int iValue = (int)_cacheObj;
-                if (fileHash == iValue)
+                if (metaDataHash == (int)cachedMetaHash)
                 {
-                    roadCorridorModel = _cache.GetActiveObject("gridDataRotKey") as ExtendingList;
+                    roadCorridorModel = cache.GetActiveObject("gridDataRotKey") as ExtendingList;
                 }
                 else
                 {
                     // Both entries are removed together so the hash never describes a grid other
                     // than the one cached.
-                    _cache.Remove(gridMetaRotCookie);
-                    _cache.Remove(gridDataRotCookie);
+                    cache.Remove(gridMetaRotCookie);
+                    cache.Remove(gridDataRotCookie);
 
                     // The old grid can be very large; collecting here frees it before a second
                     // full grid is allocated.
@@ -203,8 +202,8 @@ namespace BelraVel.Workflow
                     roadCorridorModel = GenerateGrid(prohibitedItems, specialItems, constHeightAreas, borderPoly, roadResolution, this.ZetGeoFunction);
                     if (roadCorridorModel != null)
                     {
-                        gridDataRotCookie = _cache.Add(roadCorridorModel, "gridDataRotKey");
-                        gridMetaRotCookie = _cache.Add(fileHash, "gridMetaRotKey");
+                        gridDataRotCookie = cache.Add(roadCorridorModel, "gridDataRotKey");
+                        gridMetaRotCookie = cache.Add(metaDataHash, "gridMetaRotKey");
                     }
                 }
             }
@@ -277,12 +276,12 @@ namespace BelraVel.Workflow
                 {
                     // Both bitmaps must stay open for the whole loop; disposing them unlocks their
                     // pixel buffers.
-                    using (ICorridorBmpIndex constHeighIndex = new CorridorBmpIndex(border, constHeightAreas, resolution))
+                    using (ICorridorBmpIndex constHeightIndex = new CorridorBmpIndex(border, constHeightAreas, resolution))
                     using (ICorridorBmpIndex prohibitedIndex = new CorridorBmpIndex(border, prohibitedItems, resolution))
                     {
                         SegmentCalculationParameters segmentParameters = new SegmentCalculationParameters(
                             zetGeoFunction, constHeightAreas, limMinX, limMinY, networkStep, linearDistance, 
-                            constHeighIndex, prohibitedIndex);
+                            constHeightIndex, prohibitedIndex);
 
                         Coor3D otherCoord = new Coor3D();
 
@@ -295,7 +294,7 @@ namespace BelraVel.Workflow
                                 // SegmentExists.
                                 if (prohibitedIndex.IsAllowed(x, y))
                                 {
-                                    bool cllHasConstHeight = !constHeighIndex.IsAllowed(x, y);
+                                    bool cllHasConstHeight = !constHeightIndex.IsAllowed(x, y);
                                     if (cllHasConstHeight)
                                     {
                                         // Returns -1 when no named area contains the cell.
@@ -353,18 +352,18 @@ namespace BelraVel.Workflow
                     throw;
                 }
 
-                SylarelObjectEx _poly = SylarelObjectEx.CreateNew();
+                SylarelObjectEx specialObj = SylarelObjectEx.CreateNew();
                 for (int i = 0; i < specialItems.NumElem; i++)
                 {
-                    specialItems.Get(i, ref _poly);
+                    specialItems.Get(i, ref specialObj);
                     // Only the first and last vertex of a special polyline count. It becomes one
                     // direct edge between the cells containing those two points.
-                    Coor spLL = _poly.P[0].C;
-                    Coor spUR = _poly.P[_poly.P.Num - 1].C;
-                    segment.startX = CorridorUtil.Instance.GetId(spLL.X, limMinX, networkStep);
-                    segment.startY = CorridorUtil.Instance.GetId(spLL.Y, limMinY, networkStep);
-                    segment.endX = CorridorUtil.Instance.GetId(spUR.X, limMinX, networkStep);
-                    segment.endY = CorridorUtil.Instance.GetId(spUR.Y, limMinY, networkStep);
+                    Coor specialStart = specialObj.P[0].C;
+                    Coor specialEnd = specialObj.P[specialObj.P.Num - 1].C;
+                    segment.startX = CorridorUtil.Instance.GetId(specialStart.X, limMinX, networkStep);
+                    segment.startY = CorridorUtil.Instance.GetId(specialStart.Y, limMinY, networkStep);
+                    segment.endX = CorridorUtil.Instance.GetId(specialEnd.X, limMinX, networkStep);
+                    segment.endY = CorridorUtil.Instance.GetId(specialEnd.Y, limMinY, networkStep);
                     segment.startZ = segment.endZ = 0;
                     segment.slope = 0;
                     // Zero heights and slope, with lateralSlope -1, mark this edge as a special
@@ -373,7 +372,7 @@ namespace BelraVel.Workflow
                     gridAutoSegments.Add(segment);
                 }
 
-                SylarelApplication.Current.Sylarel.DisposePoly(_poly.P);
+                SylarelApplication.Current.Sylarel.DisposePoly(specialObj.P);
             }
             finally
             {
@@ -442,8 +441,8 @@ namespace BelraVel.Workflow
                 if (!border._InPolygon(ref otherCoord.C, IntPtr.Zero, ref refIndex))
                     return false;
 
-                segment.startX = CorridorUtil.Instance.GetId(cll.C.X, parameters.LimitMinY, parameters.NetworkStep);
-                segment.startY = CorridorUtil.Instance.GetId(cll.C.Y, parameters.LimitMinX, parameters.NetworkStep);
+                segment.startX = CorridorUtil.Instance.GetId(cll.C.X, parameters.LimitMinX, parameters.NetworkStep);
+                segment.startY = CorridorUtil.Instance.GetId(cll.C.Y, parameters.LimitMinY, parameters.NetworkStep);
                 segment.endX = (uint)(segment.startX + offsetXFromCll);
                 segment.endY = (uint)(segment.startY + offsetYFromCll);
 
@@ -508,8 +507,8 @@ namespace BelraVel.Workflow
             public ISylarelGeoFunction ZetGeoFunction { get; private set; }
             public ISylarelObjectCollection ConstantAreas { get; private set; }
 
-            public double LimitMinY { get; private set; }
             public double LimitMinX { get; private set; }
+            public double LimitMinY { get; private set; }
 
             public double NetworkStep { get; private set; }
             public float LinearDistance { get; private set; }
@@ -519,13 +518,13 @@ namespace BelraVel.Workflow
             public ICorridorBmpIndex ProhibitedIndex { get; private set; }
 
             public SegmentCalculationParameters(ISylarelGeoFunction zetGeoFunction, ISylarelObjectCollection constAreas,
-                double limitMinY, double limitMinX, double networkStep, float linearDistance,
+                double limitMinX, double limitMinY, double networkStep, float linearDistance,
                 ICorridorBmpIndex constHeightIndex, ICorridorBmpIndex prohibitedIndex)
             {
                 this.ZetGeoFunction = zetGeoFunction;
                 this.ConstantAreas = constAreas;
-                this.LimitMinY = limitMinY;
                 this.LimitMinX = limitMinX;
+                this.LimitMinY = limitMinY;
                 this.NetworkStep = networkStep;
                 this.LinearDistance = linearDistance;
                 // Diagonal neighbours are sqrt(2) steps apart. For example, 100 m gives about
@@ -541,37 +540,37 @@ namespace BelraVel.Workflow
         /// number in US culture ("12.5"), otherwise this throws. Areas with empty names are
         /// skipped.
         /// </summary>
-        private double GetConstantHeight(ISylarelObjectCollection constSlopeAreas, Coor3D coord)
+        private double GetConstantHeight(ISylarelObjectCollection constHeightAreas, Coor3D coord)
         {
-            int colCount = constSlopeAreas.NumElem;
+            int colCount = constHeightAreas.NumElem;
 
             if (colCount > 0)
             {
-                SylarelObjectEx _constObj = SylarelObjectEx.CreateNew();
+                SylarelObjectEx constObj = SylarelObjectEx.CreateNew();
                 for (int i = 0; i < colCount; i++)
                 {
-                    constSlopeAreas.Get(i, ref _constObj);
+                    constHeightAreas.Get(i, ref constObj);
 
                     int searchItrIndex = 0;
-                    if (_constObj.P._InPolygon(ref coord.C, IntPtr.Zero, ref searchItrIndex))
+                    if (constObj.P._InPolygon(ref coord.C, IntPtr.Zero, ref searchItrIndex))
                     {
-                        if (!string.IsNullOrEmpty(_constObj.O.Point.PName))
+                        if (!string.IsNullOrEmpty(constObj.O.Point.PName))
                         {
                             double constValue;
-                            if (double.TryParse(_constObj.O.Point.PName, System.Globalization.NumberStyles.Float,
+                            if (double.TryParse(constObj.O.Point.PName, System.Globalization.NumberStyles.Float,
                                 Statics.UsCulture, out constValue))
                             {
-                                SylarelApplication.Current.Sylarel.DisposePoly(_constObj.P);
+                                SylarelApplication.Current.Sylarel.DisposePoly(constObj.P);
                                 return constValue;
                             }
 
-                            SylarelApplication.Current.Sylarel.DisposePoly(_constObj.P);
+                            SylarelApplication.Current.Sylarel.DisposePoly(constObj.P);
                             throw new Exception(MultiLang.ml.ml_string(83, "Sabit kot alanının ismi sayısal bir değer değil."));
                         }
                     }
                 }
 
-                SylarelApplication.Current.Sylarel.DisposePoly(_constObj.P);
+                SylarelApplication.Current.Sylarel.DisposePoly(constObj.P);
             }
 
             // Callers treat any negative value as "no fixed height", so negative heights cannot be
