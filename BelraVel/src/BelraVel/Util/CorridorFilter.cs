@@ -271,18 +271,18 @@ namespace BelraVel.Util
 
             if (totalWeight<100 )
             {
-                double additionalCost = 100 - totalWeight;
-                double totNoLayerCost =totalWeight-totalLayerWeight;
+                double missingWeight = 100 - totalWeight;
+                double nonLayerWeight =totalWeight-totalLayerWeight;
                 // When every weight comes from SylarelLayer components, the whole shortfall goes to
                 // the first Elevation component. If none exists, nothing changes.
-                if (totNoLayerCost == 0)
+                if (nonLayerWeight == 0)
                 {
                     for (int i = 0; i < ComponentCount ; i++)
                     {
                         var component = GetComponent(i);
                         if (component.SourceType == CostComponentSourceType.Elevation)
                         {
-                            component.ChangeWeight(component .Weight + additionalCost );
+                            component.ChangeWeight(component .Weight + missingWeight );
                             break;
                         }
                     }
@@ -297,7 +297,7 @@ namespace BelraVel.Util
                             // The shortfall is shared among non-layer components in proportion to
                             // their weight. Example: weights 30 and 10 with 60 missing become
                             // 30+45=75 and 10+15=25.
-                            component.ChangeWeight(component.Weight + (component.Weight / totNoLayerCost * additionalCost));
+                            component.ChangeWeight(component.Weight + (component.Weight / nonLayerWeight * missingWeight));
                         }
                     }
 		        }

@@ -112,7 +112,7 @@ namespace BelraVel.Util
         }
         public bool Crosses(Geometry g)
         {
-            return ((Geometry)new LineString(coords)).Crosses(g);
+            return new LineString(coords).Crosses(g);
         }
         public Coordinate StartCoordinate
         {

@@ -71,26 +71,26 @@ namespace BelraVel.Util
         public double calcZOf(Coor coord, ISylarelGeoFunction zetGeoFunction, ISylarelObjectCollection constHeightItems, out bool isConstantHeight)
         {
             int constItemsCount = constHeightItems.NumElem;
-            SylarelObjectEx noExt = SylarelObjectEx.CreateNew();
+            SylarelObjectEx constObj = SylarelObjectEx.CreateNew();
             if (constItemsCount > 0)
             {
                 int region = 0;
                 for (int i = 0; i < constItemsCount ; i++)
                 {
-                    constHeightItems.Get(i, ref noExt);
+                    constHeightItems.Get(i, ref constObj);
                     // The first polygon containing the point wins. Its point name is parsed as the
                     // constant height.
-                    if (noExt.P._InPolygon(ref coord, IntPtr.Zero, ref region))
+                    if (constObj.P._InPolygon(ref coord, IntPtr.Zero, ref region))
                     {
                         // The polygon is released before the early return, because the release
                         // after the loop is skipped.
-                        SylarelApplication.Current.Sylarel.DisposePoly(noExt.P);
+                        SylarelApplication.Current.Sylarel.DisposePoly(constObj.P);
                         isConstantHeight = true;
-                        return double.Parse(noExt.O.Point.PName, NumberStyles.Float, Statics.UsCulture);
+                        return double.Parse(constObj.O.Point.PName, NumberStyles.Float, Statics.UsCulture);
                     }
                 }
             }
-            SylarelApplication.Current.Sylarel.DisposePoly(noExt.P);
+            SylarelApplication.Current.Sylarel.DisposePoly(constObj.P);
             isConstantHeight = false;
             // Falls back to the terrain function. The result is 0 if there is none or the lookup
             // fails.
@@ -237,14 +237,14 @@ namespace BelraVel.Util
             // The midpoint of start-end is rotated 90 degrees, so the sample points lie on the
             // perpendicular bisector. Each is half the segment length from the midpoint, and their
             // spacing equals the segment length.
-            double startY = (start.Y + end.Y) / 2;
-            double startX = (start.X + end.X) / 2;
+            double midY = (start.Y + end.Y) / 2;
+            double midX = (start.X + end.X) / 2;
 
-            lateralStart.C.X = startX + (startY - start.Y);
-            lateralStart.C.Y = startY - (startX - start.X);
+            lateralStart.C.X = midX + (midY - start.Y);
+            lateralStart.C.Y = midY - (midX - start.X);
 
-            lateralEnd.C.X = startX - (startY - start.Y);
-            lateralEnd.C.Y = startY + (startX - start.X);
+            lateralEnd.C.X = midX - (midY - start.Y);
+            lateralEnd.C.Y = midY + (midX - start.X);
             if (calculated == null)
             {
                 lateralStart.Z = calcZOf(lateralStart.C, zetGeoFunction);
@@ -252,34 +252,34 @@ namespace BelraVel.Util
             }
             else
             {
-                int tsea = BuildKeyOf(lateralStart);
-                int tsbi = BuildKeyOf(lateralEnd);
-                if (calculated.ContainsKey(tsea))
+                int startKey = BuildKeyOf(lateralStart);
+                int endKey = BuildKeyOf(lateralEnd);
+                if (calculated.ContainsKey(startKey))
                 {
-                    lateralStart.Z = calculated[tsea];
+                    lateralStart.Z = calculated[startKey];
                 }
                 else
                 {
                     lateralStart.Z = calcZOf(lateralStart.C, zetGeoFunction);
                     // The cache is cleared whenever it reaches 1048576 entries, to bound memory.
-                    if (calculated.Count ==1048576 ) //(1024*1024)
+                    if (calculated.Count == Statics.TempDictionaryMaxSize)
                     {
                         calculated.Clear();
                     }
-                    calculated.Add(tsea, lateralStart.Z);
+                    calculated.Add(startKey, lateralStart.Z);
                 }
-                if (calculated.ContainsKey(tsbi))
+                if (calculated.ContainsKey(endKey))
                 {
-                    lateralEnd.Z = calculated[tsbi];
+                    lateralEnd.Z = calculated[endKey];
                 }
                 else
                 {
                     lateralEnd.Z = calcZOf(lateralEnd.C, zetGeoFunction);
-                    if (calculated.Count == 1048576)
+                    if (calculated.Count == Statics.TempDictionaryMaxSize)
                     {
                         calculated.Clear();
                     }
-                    calculated.Add(tsbi, lateralEnd.Z);
+                    calculated.Add(endKey, lateralEnd.Z);
                 }
             }
 

@@ -68,23 +68,23 @@ namespace BelraVel.Util
                         for (int i = 0; i < loopCount; i++)
                         {
                             lpos = i * readWriteBufferSize;
-                            using (Stream rstream = new MemoryStream(bytes, true))
+                            using (Stream chunkStream = new MemoryStream(bytes, true))
                             {
-                                using (BinaryWriter rwriter = new BinaryWriter(rstream))
+                                using (BinaryWriter chunkWriter = new BinaryWriter(chunkStream))
                                 {
                                     for (int j = 0; j < readWriteBufferSize; j++)
                                     {
                                         // The field order written here must match the read order
                                         // in GetAll.
-                                        var ts = arr[lpos + j];
-                                        rwriter.Write(ts.slope);
-                                        rwriter.Write(ts.lateralSlope);
-                                        rwriter.Write(ts.startX);
-                                        rwriter.Write(ts.startY);
-                                        rwriter.Write(ts.startZ);
-                                        rwriter.Write(ts.endX);
-                                        rwriter.Write(ts.endY);
-                                        rwriter.Write(ts.endZ);
+                                        var gridSegment = arr[lpos + j];
+                                        chunkWriter.Write(gridSegment.slope);
+                                        chunkWriter.Write(gridSegment.lateralSlope);
+                                        chunkWriter.Write(gridSegment.startX);
+                                        chunkWriter.Write(gridSegment.startY);
+                                        chunkWriter.Write(gridSegment.startZ);
+                                        chunkWriter.Write(gridSegment.endX);
+                                        chunkWriter.Write(gridSegment.endY);
+                                        chunkWriter.Write(gridSegment.endZ);
                                     }
                                 }
                             }
@@ -119,23 +119,23 @@ namespace BelraVel.Util
                         for (int i = 0; i < loopCount * serializationCount; i++)
                         {
                             var bytes = reader.ReadBytes(Marshal.SizeOf((object)arr[0]) * readWriteBufferSize);
-                            using (Stream stream2 = new MemoryStream(bytes))
+                            using (Stream chunkStream = new MemoryStream(bytes))
                             {
-                                using (BinaryReader reader2 = new BinaryReader(stream2))
+                                using (BinaryReader chunkReader = new BinaryReader(chunkStream))
                                 {
                                     for (int j = 0; j < readWriteBufferSize; j++)
                                     {
                                         // Fields are read in the same order and with the same
                                         // types that Add wrote them.
                                         GridSegment gridSegment;
-                                        gridSegment.slope = reader2.ReadSingle();
-                                        gridSegment.lateralSlope = reader2.ReadSingle();
-                                        gridSegment.startX = reader2.ReadUInt32();
-                                        gridSegment.startY = reader2.ReadUInt32();
-                                        gridSegment.startZ = reader2.ReadSingle();
-                                        gridSegment.endX = reader2.ReadUInt32();
-                                        gridSegment.endY = reader2.ReadUInt32();
-                                        gridSegment.endZ = reader2.ReadSingle();
+                                        gridSegment.slope = chunkReader.ReadSingle();
+                                        gridSegment.lateralSlope = chunkReader.ReadSingle();
+                                        gridSegment.startX = chunkReader.ReadUInt32();
+                                        gridSegment.startY = chunkReader.ReadUInt32();
+                                        gridSegment.startZ = chunkReader.ReadSingle();
+                                        gridSegment.endX = chunkReader.ReadUInt32();
+                                        gridSegment.endY = chunkReader.ReadUInt32();
+                                        gridSegment.endZ = chunkReader.ReadSingle();
                                         yield return gridSegment;
                                     }
                                 }
