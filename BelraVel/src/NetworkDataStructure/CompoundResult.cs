@@ -59,10 +59,10 @@ namespace NetworkDataStructure
         /// </summary>
         public override string ToString()
         {
-            return this.ResultLength.ToString(Statics.USCulture) + separator
-                 + this.ResultCost.ToString(Statics.USCulture) + separator
-                 + this.AvgSlope.ToString(Statics.USCulture) + separator
-                 + this.MaxSlope.ToString(Statics.USCulture);
+            return this.ResultLength.ToString(Statics.UsCulture) + separator
+                 + this.ResultCost.ToString(Statics.UsCulture) + separator
+                 + this.AvgSlope.ToString(Statics.UsCulture) + separator
+                 + this.MaxSlope.ToString(Statics.UsCulture);
         }
 
         /// <summary>
@@ -84,13 +84,13 @@ namespace NetworkDataStructure
 
             // A part that fails to parse leaves that field at 0 rather than throwing. FindResult,
             // GuideResult and Geometry are not part of the string and stay unset.
-            if (double.TryParse(splits[0], numStyle, Statics.USCulture, out d))
+            if (double.TryParse(splits[0], numStyle, Statics.UsCulture, out d))
                 compound.ResultLength = d;
-            if (double.TryParse(splits[1], numStyle, Statics.USCulture, out d))
+            if (double.TryParse(splits[1], numStyle, Statics.UsCulture, out d))
                 compound.ResultCost = d;
-            if (double.TryParse(splits[2], numStyle, Statics.USCulture, out d))
+            if (double.TryParse(splits[2], numStyle, Statics.UsCulture, out d))
                 compound.AvgSlope = d;
-            if (double.TryParse(splits[3], numStyle, Statics.USCulture, out d))
+            if (double.TryParse(splits[3], numStyle, Statics.UsCulture, out d))
                 compound.MaxSlope = d;
 
             return compound;

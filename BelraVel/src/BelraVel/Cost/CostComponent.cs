@@ -255,10 +255,10 @@ namespace BelraVel.Cost
         public string GetDescription()
         {
             return
-                string.Format(@"{0}{1}{2}{3}{4}{5}{6}", Name, SourceType.ToString(), Min.ToString(Statics.USCulture),
-                              Max.ToString(Statics.USCulture), NormalizationMin.ToString(Statics.USCulture),
-                              NormalizationMax.ToString(Statics.USCulture),
-                              Weight.ToString(Statics.USCulture));
+                string.Format(@"{0}{1}{2}{3}{4}{5}{6}", Name, SourceType.ToString(), Min.ToString(Statics.UsCulture),
+                              Max.ToString(Statics.UsCulture), NormalizationMin.ToString(Statics.UsCulture),
+                              NormalizationMax.ToString(Statics.UsCulture),
+                              Weight.ToString(Statics.UsCulture));
         }
 
         /// <summary>
@@ -286,19 +286,19 @@ namespace BelraVel.Cost
                 switch (node.Name)
                 {
                     case "Min":
-                        min = Double.Parse(node.InnerText, Statics.USCulture);
+                        min = Double.Parse(node.InnerText, Statics.UsCulture);
                         break;
                     case "Max":
-                        max = Double.Parse(node.InnerText, Statics.USCulture);
+                        max = Double.Parse(node.InnerText, Statics.UsCulture);
                         break;
                     case "NormalizationMin":
-                        normalizationMin = double.Parse(node.InnerText, Statics.USCulture);
+                        normalizationMin = double.Parse(node.InnerText, Statics.UsCulture);
                         break;
                     case "NormalizationMax":
-                        normalizationMax = double.Parse(node.InnerText, Statics.USCulture);
+                        normalizationMax = double.Parse(node.InnerText, Statics.UsCulture);
                         break;
                     case "Weight":
-                        weight = Double.Parse(node.InnerText, Statics.USCulture);
+                        weight = Double.Parse(node.InnerText, Statics.UsCulture);
                         break;
                     case "Id":
                         Int32.Parse(node.InnerText);
@@ -324,7 +324,7 @@ namespace BelraVel.Cost
             ChangeWeight(newWeight, true);
         }
 
-        public abstract void ChangeWeight(double newWeight, bool changeunderlyingSource);
+        public abstract void ChangeWeight(double newWeight, bool changeUnderlyingSource);
         
         /// <summary>
         /// Numbers are written with the US culture so LoadFromXml can parse them the same way on
@@ -334,23 +334,23 @@ namespace BelraVel.Cost
         {
             writer.WriteStartElement("Component");
             writer.WriteAttributeString("Type", GetType().FullName);
-            writer.WriteElementString("Min", Min.ToString(Statics.USCulture));
-            writer.WriteElementString("Max", Max.ToString(Statics.USCulture));
-            writer.WriteElementString("NormalizationMin", NormalizationMin.ToString(Statics.USCulture));
-            writer.WriteElementString("NormalizationMax", NormalizationMax.ToString(Statics.USCulture));
-            writer.WriteElementString("Weight", weight.ToString(Statics.USCulture));
+            writer.WriteElementString("Min", Min.ToString(Statics.UsCulture));
+            writer.WriteElementString("Max", Max.ToString(Statics.UsCulture));
+            writer.WriteElementString("NormalizationMin", NormalizationMin.ToString(Statics.UsCulture));
+            writer.WriteElementString("NormalizationMax", NormalizationMax.ToString(Statics.UsCulture));
+            writer.WriteElementString("Weight", weight.ToString(Statics.UsCulture));
             writer.WriteElementString("Id", this.Id.ToString());
             writer.WriteElementString("Name", this.Name);
             writer.WriteEndElement();
         }
 
-        protected virtual string MinString { get { return Min.ToString(Statics.USCulture); } }
+        protected virtual string MinString { get { return Min.ToString(Statics.UsCulture); } }
 
-        protected virtual string MaxString { get { return Max.ToString(Statics.USCulture); } }
+        protected virtual string MaxString { get { return Max.ToString(Statics.UsCulture); } }
 
-        protected virtual string NormalizationMaxString { get { return NormalizationMax.ToString(Statics.USCulture); } }
+        protected virtual string NormalizationMaxString { get { return NormalizationMax.ToString(Statics.UsCulture); } }
 
-        protected virtual string NormalizationMinString { get { return NormalizationMin.ToString(Statics.USCulture); } }
+        protected virtual string NormalizationMinString { get { return NormalizationMin.ToString(Statics.UsCulture); } }
 
         #endregion Public methods        
     }

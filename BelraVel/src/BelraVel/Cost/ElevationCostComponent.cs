@@ -79,7 +79,7 @@ namespace BelraVel.Cost
 
         #endregion Overriden Properties
 
-        public override void ChangeWeight(double newWeight, bool changeunderlyingSource)
+        public override void ChangeWeight(double newWeight, bool changeUnderlyingSource)
         {
             weight = newWeight;
             //no underlying source to change

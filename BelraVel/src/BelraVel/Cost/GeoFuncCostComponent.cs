@@ -101,7 +101,7 @@ namespace BelraVel.Cost
 
         #endregion Overriden Properties
 
-        public override void ChangeWeight(double newWeight, bool changeunderlyingSource)
+        public override void ChangeWeight(double newWeight, bool changeUnderlyingSource)
         {
             this.weight = newWeight;
             //Nothing to do for the underlying source

@@ -130,7 +130,7 @@ namespace BelraVel.Cost
         
         #region overriden methods
 
-        public override void ChangeWeight(double newWeight, bool changeunderlyingSource)
+        public override void ChangeWeight(double newWeight, bool changeUnderlyingSource)
         {
             this.weight = newWeight;
         }

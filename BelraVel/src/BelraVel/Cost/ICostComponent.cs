@@ -103,8 +103,8 @@ namespace BelraVel.Cost
         /// Normalization of the Discrete values
         /// </summary>
         /// <param name="newWeight">new weight value</param>
-        /// <param name="changeunderlyingSource">Should also change the underlying cost source Normalization vallues</param>
-        void ChangeWeight(double newWeight, bool changeunderlyingSource);
+        /// <param name="changeUnderlyingSource">Should also change the underlying cost source Normalization vallues</param>
+        void ChangeWeight(double newWeight, bool changeUnderlyingSource);
         
         DataGridViewRow ToDgvRow();      
         

@@ -83,7 +83,7 @@ namespace BelraVel.Cost
 
         #endregion Overriden Properties
 
-        public override void ChangeWeight(double newWeight, bool changeunderlyingSource)
+        public override void ChangeWeight(double newWeight, bool changeUnderlyingSource)
         {
             weight = newWeight;
             //lateral slope cost comp has no underlying sources

@@ -87,7 +87,7 @@ namespace BelraVel.Cost
 
         #endregion Overriden Properties
 
-        public override void ChangeWeight(double newWeight, bool changeunderlyingSource)
+        public override void ChangeWeight(double newWeight, bool changeUnderlyingSource)
         {
             if (weight != newWeight)
             {

@@ -141,12 +141,8 @@ namespace BelraVel.Util
         public const double Tolerance = 0.00000001;
 
         /// <summary>
-        /// The culture info for the US region.
-        /// </summary>
-        public static readonly CultureInfo USCulture = new CultureInfo("en-US");
-        /// <summary>
-        /// Same culture as USCulture; both are used for number formatting and parsing, so either
-        /// keeps text invariant to the machine locale.
+        /// The culture info for the US region, used for number formatting and parsing, so text
+        /// stays invariant to the machine locale.
         /// </summary>
         public static readonly CultureInfo UsCulture = new CultureInfo("en-US");
 
@@ -219,11 +215,11 @@ namespace BelraVel.Util
         /// <summary>
         /// The layer of the mid points.
         /// </summary>
-        public const string LayerMidPont = "KRD_ARANOKTA";
+        public const string LayerMidPoint = "KRD_ARANOKTA";
 
         /// <summary>
-        /// The cachesize for the temporary dictionaries 
-        /// used in length calculations of rings of the boundaries
+        /// The cachesize for the temporary dictionaries of heights and location costs; they are
+        /// cleared when they reach it
         /// </summary>
         public const int TempDictionaryMaxSize = 1048576; //1024^2* 2^0
 
@@ -347,10 +343,10 @@ namespace BelraVel.Util
         /// </summary>
         public static int GetNextAvailableColor(int colorIndex)
         {
-            while (colorIndex == 14 ||
-                   colorIndex == 1 ||
-                   colorIndex == 15 ||
-                   colorIndex == 4)
+            while (colorIndex == (int)SelectedColor ||
+                   colorIndex == (int)AddedColor ||
+                   colorIndex == (int)InvisibleColor ||
+                   colorIndex == (int)CheckedColor)
                 colorIndex++;
             return colorIndex;
         }

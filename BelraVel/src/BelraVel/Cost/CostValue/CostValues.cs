@@ -28,7 +28,7 @@ namespace BelraVel.Cost.CostValue {
             initialized = true;
         }
 
-        void ChechkInitialization() {
+        void CheckInitialization() {
             if (!initialized) {
                 throw new NotInitializedException();
             }
@@ -36,54 +36,54 @@ namespace BelraVel.Cost.CostValue {
         #region ICostValues Interface Method and Property Implementations
         public int Count {
             get {
-                ChechkInitialization();
+                CheckInitialization();
                 return list.Count;
             }
         }
 
         public double TotalCost {
             get {
-                ChechkInitialization();
-                double tmp = 0;
+                CheckInitialization();
+                double total = 0;
                 foreach (ICostValue item in list) {
-                    tmp += item.Cost;
+                    total += item.Cost;
                 }
                 // Length is charged at unitCost on top of the components. Example: components 100
                 // and 50, unitCost 2 and Length 30 give 100 + 50 + 2 * 30 = 210.
-                tmp += (unitCost * this.Length);
-                return tmp;
+                total += (unitCost * this.Length);
+                return total;
             }
         }
 
         public double Length {
             get {
-                ChechkInitialization();
+                CheckInitialization();
                 return this.length;
             }
             set {
-                ChechkInitialization();
+                CheckInitialization();
                 this.length = value;
             }
         }
 
         public double AvgSlope {
             get {
-                ChechkInitialization();
+                CheckInitialization();
                 return this.avgSlope;
             }
             set {
-                ChechkInitialization();
+                CheckInitialization();
                 this.avgSlope = value;
             }
         }
 
         public double MaxSlope {
             get {
-                ChechkInitialization();
+                CheckInitialization();
                 return this.maxSlope;
             }
             set {
-                ChechkInitialization();
+                CheckInitialization();
                 this.maxSlope = value;
             }
         }
@@ -93,7 +93,7 @@ namespace BelraVel.Cost.CostValue {
         /// val itself is not kept, so its Weight is dropped.
         /// </summary>
         public void Add(ICostValue val) {
-            ChechkInitialization();
+            CheckInitialization();
             bool found = false;
             foreach (ICostValue item in list) {
                 if (item.Name == val.Name) {
@@ -107,7 +107,7 @@ namespace BelraVel.Cost.CostValue {
         }
 
         public ICostValue GetItem(int index) {
-            ChechkInitialization();
+            CheckInitialization();
             return list[index];
         }
         #endregion
