@@ -29,7 +29,7 @@ namespace NetworkDataStructure
         uint UniqueId { get; }
 
         /// <summary>
-        /// A typed overload alongside IComparable, used to order nodes, presumably by FValue.
+        /// A typed overload alongside IComparable, used to order nodes by FValue.
         /// </summary>
         int CompareTo(INode item);
     }

@@ -10,7 +10,7 @@ namespace BelraVel.Analysis
     {
 
         /// <summary>
-        /// A two-way element presumably adds a record in each direction.
+        /// A two-way element (oneWay false) adds a record in each direction.
         /// </summary>
         void AddGridElement(uint startX, uint startY, uint endX, uint endY, float cost, bool oneWay);
 
