@@ -30,7 +30,7 @@ namespace BelraVel.Util
         {
             this.gisKey = gisKey;
         }
-        public ISylarelLineString Reverse()
+        public new ISylarelLineString Reverse()
         {
             // The reversed line gets the default key 0, not this instance's key.
             return new GisLibLineString(base.Reverse());
